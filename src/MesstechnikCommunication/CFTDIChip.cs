@@ -1,0 +1,9 @@
+namespace MesstechnikCommunication
+{
+    /// <summary>
+    /// Declared with no members.
+    /// </summary>
+    class CFTDIChip
+    {
+    }
+}

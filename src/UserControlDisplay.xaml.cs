@@ -395,13 +395,13 @@ namespace FeelConsumerTool
                     // Thread.Sleep(5) blocks the calling thread for 5 ms between attempts.
                     do
                     {
-                        b_writeError = await AppObjects.Communication.write_Payload_DisplayColors("DCC", selectedDisplayColors);
-                        if (MesstechnikCommunication.MesstechnikCommunication.CommunicationWasBusy() == true)
+                        b_writeError = await AppObjects.Communication.write_Payload_DisplayColors("DCC", selectedDisplayColors, 0);
+                        if (MesstechnikCommunication.CommunicationWasBusy() == true)
                         {
                             System.Threading.Thread.Sleep(5);
                         }
                     }
-                    while (MesstechnikCommunication.MesstechnikCommunication.CommunicationWasBusy() == true);
+                    while (MesstechnikCommunication.CommunicationWasBusy() == true);
 
                     // True is treated as success here. The sensor order is sent only after the
                     // colour write succeeded.
@@ -409,13 +409,13 @@ namespace FeelConsumerTool
                     {
                         do
                         {
-                            b_writeError = await AppObjects.Communication.write_Payload_DisplaySensorOrder("DSO", selectedSensors);
-                            if (MesstechnikCommunication.MesstechnikCommunication.CommunicationWasBusy() == true)
+                            b_writeError = await AppObjects.Communication.write_Payload_DisplaySensorOrder("DSO", selectedSensors, 0);
+                            if (MesstechnikCommunication.CommunicationWasBusy() == true)
                             {
                                 System.Threading.Thread.Sleep(5);
                             }
                         }
-                        while (MesstechnikCommunication.MesstechnikCommunication.CommunicationWasBusy() == true);
+                        while (MesstechnikCommunication.CommunicationWasBusy() == true);
                     }
 
                     // If either write did not return true, the local settings stay unchanged and
@@ -461,24 +461,24 @@ namespace FeelConsumerTool
                     InternalData_DisplayColors tempColors;
                     do
                     {
-                        tempColors = await AppObjects.Communication.read_Payload_DisplayColors("DCC");
-                        if (MesstechnikCommunication.MesstechnikCommunication.CommunicationWasBusy() == true)
+                        tempColors = await AppObjects.Communication.read_Payload_DisplayColors("DCC", 0);
+                        if (MesstechnikCommunication.CommunicationWasBusy() == true)
                         {
                             System.Threading.Thread.Sleep(5);
                         }
                     }
-                    while (MesstechnikCommunication.MesstechnikCommunication.CommunicationWasBusy() == true);
+                    while (MesstechnikCommunication.CommunicationWasBusy() == true);
 
                     InternalData_DisplaySensorOrder tempSensorOrder;
                     do
                     {
-                        tempSensorOrder = await AppObjects.Communication.read_Payload_DisplaySensorOrder("DSO");
-                        if (MesstechnikCommunication.MesstechnikCommunication.CommunicationWasBusy() == true)
+                        tempSensorOrder = await AppObjects.Communication.read_Payload_DisplaySensorOrder("DSO", 0);
+                        if (MesstechnikCommunication.CommunicationWasBusy() == true)
                         {
                             System.Threading.Thread.Sleep(5);
                         }
                     }
-                    while (MesstechnikCommunication.MesstechnikCommunication.CommunicationWasBusy() == true);
+                    while (MesstechnikCommunication.CommunicationWasBusy() == true);
 
 
                     DisplayParameters_t display = AppObjects.DisplaySettings;

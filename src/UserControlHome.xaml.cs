@@ -106,12 +106,12 @@ namespace FeelConsumerTool
                         // The customer serial number is sent with command ACS and VOCSensor as the
                         // sensor argument. The write is repeated while the link reports busy.
                         b_writeError = await AppObjects.Communication.write_Payload3_DataString("ACS", Sensor_List_t.VOCSensor, tbCustomerSerialNummber.Text);
-                        if (MesstechnikCommunication.MesstechnikCommunication.CommunicationWasBusy() == true)
+                        if (MesstechnikCommunication.CommunicationWasBusy() == true)
                         {
                             System.Threading.Thread.Sleep(5);
                         }
                     }
-                    while (MesstechnikCommunication.MesstechnikCommunication.CommunicationWasBusy() == true);
+                    while (MesstechnikCommunication.CommunicationWasBusy() == true);
 
                     // True counts as success. Only then is the cached customer serial number
                     // updated and the button hidden.

@@ -221,11 +221,11 @@ namespace FeelConsumerTool
                     do
                     {
                         b_retVal = await AppObjects.Communication.write_Payload_OutputRange("OCr", Output.Output, s_RangeUnit, false);
-                        if (MesstechnikCommunication.MesstechnikCommunication.CommunicationWasBusy())
+                        if (MesstechnikCommunication.CommunicationWasBusy())
                         {
                             Thread.Sleep(5);
                         }
-                    } while (MesstechnikCommunication.MesstechnikCommunication.CommunicationWasBusy());
+                    } while (MesstechnikCommunication.CommunicationWasBusy());
 
 
                     // The stored range is replaced only after a successful write, so a failed

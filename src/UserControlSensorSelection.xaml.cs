@@ -4,7 +4,6 @@ using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
-using static MesstechnikCommunication.flowSensor_Communication;
 using FeelConsumerTool.UserControlls.UserInterfaces;
 
 namespace FeelConsumerTool

@@ -1,5 +1,3 @@
-using FeelConsumerTool.UserControlls.ConfigControlls;
-using FeelConsumerTool.Windows;
 using MesstechnikCommunication;
 using Microsoft.Win32;
 using System;

@@ -1,7 +1,6 @@
 using FeelConsumerTool.UserControlls;
 using FeelConsumerTool.UserControlls.UserInterfaces;
 using MesstechnikCommunication;
-using OmaloonCommunication;
 using OxyPlot;
 using System;
 using System.Collections.Generic;

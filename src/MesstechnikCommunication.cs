@@ -816,10 +816,18 @@
 
           public async Task<bool> write_Payload_DataOutput(string CMD, byte Device, InternalData_Outputs_t s_InternalData, bool echo = false)
           {
-              return await Task.Run(() =>
+              Payload_DataOutput_t Output = new();
+              Output.ui8_Device = Device;
+              unsafe
               {
-                  return false;
-              });
+                  for (int i = 0; i < 5; i++)
+                  {
+                      // The method needs at least five entries, one per output, or it throws.
+                      Output.i32Ar_Data[i] = s_InternalData.i32Ar_Data[i];
+                  }
+              }
+              byte[] data = StructToBytes(Output, Endianness.LittleEndian);
+              return await sendDataToSystem(CMD, data, echo);
           }
 
           [StructLayout(LayoutKind.Sequential, Pack = 1)]
@@ -1263,10 +1271,20 @@
 
           public async Task<bool> write_Payload3_DataString(string CMD, Sensor_List_t ID, string Text, bool echo = false)
           {
-              return await Task.Run<bool>(() =>
+              Payload3_DataString_t s_Payload = new();
+              s_Payload.ui8_Device = (byte)ID;
+              unsafe
               {
-                  return false;
-              });
+                  byte* data1 = s_Payload.cAr_Data;
+                  // Only the first MAX_TYP_LENGTH characters are sent, each char truncated to its
+                  // low byte. A shorter text leaves the remaining bytes zero.
+                  for (int i = 0; i < Text.Length && i < MAX_TYP_LENGTH; i++)
+                  {
+                      data1[i] = (byte)Text[i];
+                  }
+              }
+              byte[] data = StructToBytes(s_Payload, Endianness.LittleEndian);
+              return await sendDataToSystem(CMD, data, echo);
           }
 
           [StructLayout(LayoutKind.Sequential, Pack = 1)]
@@ -1380,10 +1398,23 @@
 
           public async Task<bool> write_Payload_OutputRange(string CMD, AnalogOutput_List_t ID, InternalData_OutputRange s_InternalData, bool echo = false)
           {
-              return await Task.Run(() =>
+              Payload_OutputRange_t s_Payload = new();
+              s_Payload.ui8_Device = (byte)ID;
+              unsafe
               {
-                  return false;
-              });
+                  byte* data1 = s_Payload.cAr_unit;
+                  // The unit is cut to MAX_UNIT_LENGTH bytes, and a shorter one leaves zero bytes.
+                  for (int i = 0; i < s_InternalData.st_unit.Length && i < MAX_UNIT_LENGTH; i++)
+                  {
+                      data1[i] = (byte)s_InternalData.st_unit[i];
+                  }
+                  for (int i = 0; i < NUMBER_OF_MEASURING_RANGE; i++)
+                  {
+                      s_Payload.i32Ar_Range[i] = s_InternalData.i32Ar_Range[i];
+                  }
+              }
+              byte[] data = StructToBytes(s_Payload, Endianness.LittleEndian);
+              return await sendDataToSystem(CMD, data, echo);
           }
 
           [StructLayout(LayoutKind.Sequential, Pack = 1)]

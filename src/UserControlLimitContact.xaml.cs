@@ -282,11 +282,11 @@ namespace FeelConsumerTool
 
                         if (write_success)
                         {
-                            // The local copy stores the values as the user entered them, not the
-                            // -10000 pair sent in upper-only mode, so updateData shows the entry
-                            // unchanged.
-                            newLimit.Sensors[0].i16_lowerLimit = VocConfig.i16_lowerLimit;
-                            newLimit.Sensors[0].i16_upperLimit = VocConfig.i16_upperLimit;
+                            // The local copy keeps the pair that was sent, -10000 and the threshold
+                            // in upper-only mode, as the device sends it back and updateData reads
+                            // it.
+                            newLimit.Sensors[0].i16_lowerLimit = InternalData.i16_lowerLimit;
+                            newLimit.Sensors[0].i16_upperLimit = InternalData.i16_upperLimit;
                             newLimit.Sensors[0].b_CheckOutsideOrInsideThresholds = VocConfig.b_CheckOutsideOrInsideThresholds;
                             newLimit.Sensors[0].b_BothOrUpperThreshold = VocConfig.b_BothOrUpperThreshold;
                         }
@@ -319,8 +319,8 @@ namespace FeelConsumerTool
 
                         if (write_success)
                         {
-                            newLimit.Sensors[1].i16_lowerLimit = TemperaturConfig.i16_lowerLimit;
-                            newLimit.Sensors[1].i16_upperLimit = TemperaturConfig.i16_upperLimit;
+                            newLimit.Sensors[1].i16_lowerLimit = InternalData.i16_lowerLimit;
+                            newLimit.Sensors[1].i16_upperLimit = InternalData.i16_upperLimit;
                             newLimit.Sensors[1].b_CheckOutsideOrInsideThresholds = TemperaturConfig.b_CheckOutsideOrInsideThresholds;
                             newLimit.Sensors[1].b_BothOrUpperThreshold = TemperaturConfig.b_BothOrUpperThreshold;
                         }
@@ -353,8 +353,8 @@ namespace FeelConsumerTool
 
                         if (write_success)
                         {
-                            newLimit.Sensors[2].i16_lowerLimit = HumidityConfig.i16_lowerLimit;
-                            newLimit.Sensors[2].i16_upperLimit = HumidityConfig.i16_upperLimit;
+                            newLimit.Sensors[2].i16_lowerLimit = InternalData.i16_lowerLimit;
+                            newLimit.Sensors[2].i16_upperLimit = InternalData.i16_upperLimit;
                             newLimit.Sensors[2].b_CheckOutsideOrInsideThresholds = HumidityConfig.b_CheckOutsideOrInsideThresholds;
                             newLimit.Sensors[2].b_BothOrUpperThreshold = HumidityConfig.b_BothOrUpperThreshold;
                         }
@@ -388,8 +388,8 @@ namespace FeelConsumerTool
 
                         if (write_success)
                         {
-                            newLimit.Sensors[3].i16_lowerLimit = PressureConfig.i16_lowerLimit;
-                            newLimit.Sensors[3].i16_upperLimit = PressureConfig.i16_upperLimit;
+                            newLimit.Sensors[3].i16_lowerLimit = InternalData.i16_lowerLimit;
+                            newLimit.Sensors[3].i16_upperLimit = InternalData.i16_upperLimit;
                             newLimit.Sensors[3].b_CheckOutsideOrInsideThresholds = PressureConfig.b_CheckOutsideOrInsideThresholds;
                             newLimit.Sensors[3].b_BothOrUpperThreshold = PressureConfig.b_BothOrUpperThreshold;
                         }
@@ -422,8 +422,8 @@ namespace FeelConsumerTool
 
                         if (write_success)
                         {
-                            newLimit.Sensors[4].i16_lowerLimit = CO2Config.i16_lowerLimit;
-                            newLimit.Sensors[4].i16_upperLimit = CO2Config.i16_upperLimit;
+                            newLimit.Sensors[4].i16_lowerLimit = InternalData.i16_lowerLimit;
+                            newLimit.Sensors[4].i16_upperLimit = InternalData.i16_upperLimit;
                             newLimit.Sensors[4].b_CheckOutsideOrInsideThresholds = CO2Config.b_CheckOutsideOrInsideThresholds;
                             newLimit.Sensors[4].b_BothOrUpperThreshold = CO2Config.b_BothOrUpperThreshold;
                         }
@@ -456,8 +456,8 @@ namespace FeelConsumerTool
 
                         if (write_success)
                         {
-                            newLimit.Sensors[5].i16_lowerLimit = FlowConfig.i16_lowerLimit;
-                            newLimit.Sensors[5].i16_upperLimit = FlowConfig.i16_upperLimit;
+                            newLimit.Sensors[5].i16_lowerLimit = InternalData.i16_lowerLimit;
+                            newLimit.Sensors[5].i16_upperLimit = InternalData.i16_upperLimit;
                             newLimit.Sensors[5].b_CheckOutsideOrInsideThresholds = FlowConfig.b_CheckOutsideOrInsideThresholds;
                             newLimit.Sensors[5].b_BothOrUpperThreshold = FlowConfig.b_BothOrUpperThreshold;
                         }

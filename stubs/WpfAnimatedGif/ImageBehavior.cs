@@ -51,14 +51,6 @@ namespace WpfAnimatedGif
             }
         }
 
-        public static void RemoveAnimationCompletedHandler(DependencyObject d, RoutedEventHandler handler)
-        {
-            if (d is UIElement element)
-            {
-                element.RemoveHandler(AnimationCompletedEvent, handler);
-            }
-        }
-
         private static void AnimatedSourceChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
             Image image = d as Image;

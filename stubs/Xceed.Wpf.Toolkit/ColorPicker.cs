@@ -19,7 +19,7 @@ namespace Xceed.Wpf.Toolkit
     {
         public static readonly DependencyProperty SelectedColorProperty =
             DependencyProperty.Register("SelectedColor", typeof(Color?), typeof(ColorPicker),
-                                        new FrameworkPropertyMetadata(null, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault, SelectedColorChanged));
+                                        new PropertyMetadata(null, SelectedColorChanged));
 
         public static readonly RoutedEvent ClosedEvent =
             EventManager.RegisterRoutedEvent("Closed", RoutingStrategy.Bubble, typeof(RoutedEventHandler), typeof(ColorPicker));

@@ -81,23 +81,23 @@ namespace FeelConsumerTool
                 // Flow to pressure: dp = (q / k)^2 after scaling q to m³/h; the sign is kept by
                 // negating the square. Example: 10 l/s with k 36 gives (10/36*3.6)^2 = 1 Pa.
                 if (d_ReturnValue < 0)
-                    d_ReturnValue = ((d_ReturnValue / d_kFaktor * 1000 / 3600) * (d_ReturnValue / d_kFaktor * 1000 / 3600)) * -1;
+                    d_ReturnValue = ((d_ReturnValue / d_kFaktor * 3600 / 1000) * (d_ReturnValue / d_kFaktor * 3600 / 1000)) * -1;
                 else
-                    d_ReturnValue = (d_ReturnValue / d_kFaktor * 1000 / 3600) * (d_ReturnValue / d_kFaktor * 1000 / 3600);
+                    d_ReturnValue = (d_ReturnValue / d_kFaktor * 3600 / 1000) * (d_ReturnValue / d_kFaktor * 3600 / 1000);
             }
             else if (st_Pressure_l_min == st_oldUnit)
             {
                 if (d_ReturnValue < 0)
-                    d_ReturnValue = ((d_ReturnValue / d_kFaktor * 1000 / 60) * (d_ReturnValue / d_kFaktor * 1000 / 60)) * -1;
+                    d_ReturnValue = ((d_ReturnValue / d_kFaktor * 60 / 1000) * (d_ReturnValue / d_kFaktor * 60 / 1000)) * -1;
                 else
-                    d_ReturnValue = (d_ReturnValue / d_kFaktor * 1000 / 60) * (d_ReturnValue / d_kFaktor * 1000 / 60);
+                    d_ReturnValue = (d_ReturnValue / d_kFaktor * 60 / 1000) * (d_ReturnValue / d_kFaktor * 60 / 1000);
             }
             else if ("l/h" == st_oldUnit)
             {
                 if (d_ReturnValue < 0)
-                    d_ReturnValue = ((d_ReturnValue / d_kFaktor * 1000) * (d_ReturnValue / d_kFaktor * 1000)) * -1;
+                    d_ReturnValue = ((d_ReturnValue / d_kFaktor / 1000) * (d_ReturnValue / d_kFaktor / 1000)) * -1;
                 else
-                    d_ReturnValue = (d_ReturnValue / d_kFaktor * 1000) * (d_ReturnValue / d_kFaktor * 1000);
+                    d_ReturnValue = (d_ReturnValue / d_kFaktor / 1000) * (d_ReturnValue / d_kFaktor / 1000);
             }
             else if (st_Pressure_m3_h == st_oldUnit || "m³/h" == st_oldUnit)
             {
@@ -109,16 +109,16 @@ namespace FeelConsumerTool
             else if ("m^3/min" == st_oldUnit || "m³/min" == st_oldUnit)
             {
                 if (d_ReturnValue < 0)
-                    d_ReturnValue = ((d_ReturnValue / d_kFaktor / 60) * (d_ReturnValue / d_kFaktor / 60)) * -1;
+                    d_ReturnValue = ((d_ReturnValue / d_kFaktor * 60) * (d_ReturnValue / d_kFaktor * 60)) * -1;
                 else
-                    d_ReturnValue = (d_ReturnValue / d_kFaktor / 60) * (d_ReturnValue / d_kFaktor / 60);
+                    d_ReturnValue = (d_ReturnValue / d_kFaktor * 60) * (d_ReturnValue / d_kFaktor * 60);
             }
             else if ("m^3/s" == st_oldUnit || "m³/s" == st_oldUnit)
             {
                 if (d_ReturnValue < 0)
-                    d_ReturnValue = ((d_ReturnValue / d_kFaktor / 3600) * (d_ReturnValue / d_kFaktor / 3600)) * -1;
+                    d_ReturnValue = ((d_ReturnValue / d_kFaktor * 3600) * (d_ReturnValue / d_kFaktor * 3600)) * -1;
                 else
-                    d_ReturnValue = (d_ReturnValue / d_kFaktor / 3600) * (d_ReturnValue / d_kFaktor / 3600);
+                    d_ReturnValue = (d_ReturnValue / d_kFaktor * 3600) * (d_ReturnValue / d_kFaktor * 3600);
             }
             //Humidity DeConverter
             else if (st_Humidity_rH_c == st_oldUnit) { }

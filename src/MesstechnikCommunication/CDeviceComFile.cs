@@ -52,7 +52,8 @@ namespace MesstechnikCommunication
 
         public void ClosePort()
         {
-            // Only drops the references; the stream is not closed here.
+            // Closing the writer flushes and closes the shared stream.
+            writer?.Close();
             reader = null;
             writer = null;
         }

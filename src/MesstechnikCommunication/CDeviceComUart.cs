@@ -16,6 +16,8 @@ namespace MesstechnikCommunication
         public static SerialPort port = new SerialPort();
         private static System.Threading.Timer ReadTimer;
         private static string st_RecievedString = "";
+        // Guards the receive buffer and the package queue, which three threads share.
+        private static readonly object o_ReceiveLock = new object();
         public ref string rst_RecievedString { get => ref st_RecievedString; }
 
 
@@ -23,14 +25,16 @@ namespace MesstechnikCommunication
 
         public CDeviceComUart()
         {
-            // Each construction adds another DataReceived handler to the shared port.
+            // The shared port keeps one DataReceived handler, however many instances are made.
+            port.DataReceived -= new SerialDataReceivedEventHandler(received_data);
             port.DataReceived += new SerialDataReceivedEventHandler(received_data);
-            // Every 50 ms the timer splits the receive buffer into packages.
+            // Every 50 ms the timer splits the receive buffer into packages; one timer serves all
+            // instances.
+            ReadTimer?.Dispose();
             ReadTimer = new System.Threading.Timer(timertick, new AutoResetEvent(false), 50, 50);
         }
         ~CDeviceComUart()
         {
-            port.Close();
         }
 
 
@@ -50,7 +54,10 @@ namespace MesstechnikCommunication
                 if (queue_RececivedPackages.Count > 0)
                 {
                     // Drops stale packages so the answer read below belongs to this request.
-                    queue_RececivedPackages.Clear();
+                    lock (o_ReceiveLock)
+                    {
+                        queue_RececivedPackages.Clear();
+                    }
                 }
                 // WriteLine appends the port's NewLine after the carriage return.
                 port.WriteLine(data + '\r');
@@ -75,7 +82,10 @@ namespace MesstechnikCommunication
                 // them.
                 if (queue_RececivedPackages.Count > 0)
                 {
-                    answer = queue_RececivedPackages.Dequeue();
+                    lock (o_ReceiveLock)
+                    {
+                        answer = queue_RececivedPackages.Dequeue();
+                    }
                     stop = false;
                 }
                 else
@@ -90,8 +100,8 @@ namespace MesstechnikCommunication
         }
 
         /// <summary>
-        /// Runs on a serial-port thread and appends to the same string the timer resets, with no
-        /// lock.
+        /// Runs on a serial-port thread and appends to the same string the timer splits, under the
+        /// same lock.
         /// </summary>
         private static void received_data(object sender, SerialDataReceivedEventArgs e)
         {
@@ -101,7 +111,10 @@ namespace MesstechnikCommunication
             {
                 int count = port.Read(data, 0, 5);
                 dataStr = System.Text.Encoding.ASCII.GetString(data, 0, count);
-                st_RecievedString += dataStr;
+                lock (o_ReceiveLock)
+                {
+                    st_RecievedString += dataStr;
+                }
             }
         }
 
@@ -114,20 +127,23 @@ namespace MesstechnikCommunication
 
             if (ReadTimer != null)
             {
-                if (st_RecievedString.Contains('\xE'))
+                lock (o_ReceiveLock)
                 {
-                    List<string> splits = new List<string>();
-                    splits = st_RecievedString.Split('\xE').ToList();
-                    while (splits.Count > 0)
+                    if (st_RecievedString.Contains('\xE'))
                     {
-                        // The last split element is the text after the final separator and is
-                        // never enqueued.
-                        if (splits.Count > 1)
-                            queue_RececivedPackages.Enqueue(splits[0]);
-                        splits.RemoveAt(0);
+                        List<string> splits = new List<string>();
+                        splits = st_RecievedString.Split('\xE').ToList();
+                        while (splits.Count > 0)
+                        {
+                            // The last split element is the text after the final separator and is
+                            // not enqueued yet.
+                            if (splits.Count > 1)
+                                queue_RececivedPackages.Enqueue(splits[0]);
+                            splits.RemoveAt(0);
+                        }
+                        // Only the incomplete trailing package stays in the buffer.
+                        st_RecievedString = st_RecievedString.Substring(st_RecievedString.LastIndexOf('\xE') + 1);
                     }
-                    // Clearing the whole buffer discards any incomplete trailing package.
-                    st_RecievedString = "";
                 }
 
             }

@@ -86,6 +86,7 @@ namespace ValbevikProtokolle
         {
             if (!string.IsNullOrWhiteSpace(comPort))
             {
+                _serialPort?.Close();
                 _serialPort = new SerialPort { PortName = comPort, BaudRate = baudrate };
             }
             _serialPort.Open();
@@ -130,6 +131,7 @@ namespace ValbevikProtokolle
             Array.Clear(_buffer, 0, _buffer.Length);
             int actualBufferPosition = 0;
             bool telegramReceived = false;
+            bool timedOut = false;
 
             async Task receiveTask()
             {
@@ -137,9 +139,9 @@ namespace ValbevikProtokolle
 #if DEBUG
                 Trace.Write("Rx: ");
 #endif
-                while (telegramReceived == false)
+                while (telegramReceived == false && timedOut == false)
                 {
-                    int a = _serialPort.BaseStream.Read(_buffer, actualBufferPosition, 1);
+                    int a = _serialPort.BytesToRead > 0 ? _serialPort.BaseStream.Read(_buffer, actualBufferPosition, 1) : 0;
                     if (a == 0)
                     {
                         await Task.Delay(5);
@@ -173,6 +175,7 @@ namespace ValbevikProtokolle
 
             if (finishedTask == timeoutTask)
             {
+                timedOut = true;
                 if (timeoutTask?.Exception != null)
                 {
                     _serialPort.DiscardInBuffer();
@@ -229,7 +232,7 @@ namespace ValbevikProtokolle
 
         public async Task Send(ReadOnlyMemory<byte> bytes, int timeout = 1000)
         {
-            var cts = new System.Threading.CancellationTokenSource(TimeSpan.FromMilliseconds(timeout));
+            using var cts = new System.Threading.CancellationTokenSource(TimeSpan.FromMilliseconds(timeout));
             var fsmrawdata = AddValbevikTelegramm(bytes.Span);
             await _serialPort.BaseStream.WriteAsync(fsmrawdata, cts.Token);
         }
@@ -282,7 +285,7 @@ namespace ValbevikProtokolle
             }
 
             dataWithoutTelegram = dataTelegram.Slice(LengthTelegramHeader, dataTelegram.Length - TelegramOverhead);
-            if (dataTelegram.Span[3] != dataTelegram.Length)
+            if (dataTelegram.Span[3] != (dataTelegram.Length == 266 ? 0x8a : dataTelegram.Length))
             {
                 return false;
             }

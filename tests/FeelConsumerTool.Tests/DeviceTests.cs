@@ -19,6 +19,7 @@ namespace FeelConsumerTool.Tests
         public readonly Device Device = new();
         public string Port => Path.Combine(s_Dir, "host");
         public string SilentPort => Path.Combine(s_Dir, "silent-host");
+        public string SilentDevicePort => Path.Combine(s_Dir, "silent-device");
 
         public StandInFixture()
         {
@@ -253,6 +254,31 @@ namespace FeelConsumerTool.Tests
 
             await Assert.ThrowsAsync<TimeoutException>(() => Talk(c => c.read_Payload_Data("SCs", 0), fixture.SilentPort));
         }
+
+        [Fact]
+        public async Task ProtocolReceivesAfterATimeoutAndTheLongestTelegram()
+        {
+            // The test plays the device on the silent pair: after a timeout the next telegram
+            // still arrives whole, and so does one of 266 bytes (length byte 0x8A).
+            ValbevikProtokolle.ValbevikProtokoll host = new(), device = new();
+            await host.Connect(fixture.SilentPort, 115200);
+            await device.Connect(fixture.SilentDevicePort, 115200);
+            try
+            {
+                await Assert.ThrowsAsync<TimeoutException>(() => host.ReceiveBytes(100));
+                await device.Send(new byte[] { 0x53, 0x43, 0x73, 1 });
+                Assert.Equal(new byte[] { 0x53, 0x43, 0x73, 1 }, (await host.ReceiveBytes(1000)).ToArray());
+
+                byte[] longPayload = Enumerable.Range(0, 260).Select(i => (byte)(i % 200)).ToArray();
+                await device.Send(longPayload);
+                Assert.Equal(longPayload, (await host.ReceiveBytes(1000)).ToArray());
+            }
+            finally
+            {
+                await host.Disconnect();
+                await device.Disconnect();
+            }
+        }
     }
 
     public class UnitConverterTests
@@ -268,6 +294,12 @@ namespace FeelConsumerTool.Tests
             Assert.Equal(-10, UnitConverter.convertUnit(-1, "Pa", "l/s", 36), 4);
             Assert.Equal(3600, UnitConverter.calculateFlow(2, 0.5f, "m³/h"));
             Assert.Equal(99999, UnitConverter.calculateFlow(10, 1, "m³/h"));
+            // 72 m³/h with k 36 is 4 Pa, in every flow unit.
+            Assert.Equal(4, UnitConverter.convertUnit(20, "l/s", "Pa", 36), 4);
+            Assert.Equal(4, UnitConverter.convertUnit(1200, "l/min", "Pa", 36), 4);
+            Assert.Equal(4, UnitConverter.convertUnit(72000, "l/h", "Pa", 36), 4);
+            Assert.Equal(-4, UnitConverter.convertUnit(-1.2, "m³/min", "Pa", 36), 4);
+            Assert.Equal(4, UnitConverter.convertUnit(0.02, "m³/s", "Pa", 36), 4);
         }
     }
 }

@@ -85,14 +85,16 @@ namespace FeelConsumerTool
         {           
             // Three or more counted communication failures end the session; the counter is reset
             // only after the user dismisses the message box, since MessageBox.Show blocks until
-            // then.
+            // then. The check pauses meanwhile, as ticks still arrive during the message box.
             if (AppObjects.CommunicationErrorCount >= 3)
             {
+                dispatcherTimer.Stop();
 
                 MainWindow_Disconnect();
                
                 MessageBox.Show("Connection to the device lost");
                 AppObjects.CommunicationErrorCount = 0;
+                dispatcherTimer.Start();
             }
         }
 

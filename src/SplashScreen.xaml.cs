@@ -29,7 +29,8 @@ namespace FeelConsumerTool
         private void dispatcherTimer_Tick(object sender, System.EventArgs e)
         {
             // The splash closes before the main window shows; closing the last window before
-            // another exists could end the app under the default shutdown mode.
+            // another exists could end the app under the default shutdown mode. One tick only.
+            timer.Stop();
             Close();
             Window.Show();
         }

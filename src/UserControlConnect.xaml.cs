@@ -164,10 +164,10 @@ namespace FeelConsumerTool
                 }
             }
 
-            // Raises a disconnect when the selected port vanishes; the selection is kept, so this
-            // fires again on every later refresh until that port returns.
+            // Raises a disconnect when the selected port vanishes, once: the selection is cleared.
             if (s_SelectedComPort != "" && b_selectedComportFound == false)
             {
+                s_SelectedComPort = "";
                 myDisconnectEvent(new EventArgs());
             }
         }

@@ -503,7 +503,7 @@ namespace FeelConsumerTool
                 }
                 catch (Exception ex)
                 {
-                    // The connection is not closed in this catch, unlike in btSend_Click.
+                    // AppObjects.CommunicationError closes the connection.
                     AppObjects.CommunicationError(ex.Message);
                 }
             }

@@ -163,7 +163,12 @@ namespace FeelConsumerTool
             tbRangeMaxCurrent.Text = (Output.i32Ar_MeassuringRange[1] * 2 / 1000.0).ToString("0.####mA");
 
             // Setting the thumbs raises the change handlers. The range matches what is stored, so
-            // the Send button ends up hidden.
+            // the Send button ends up hidden. A lower bound at or above the current upper thumb
+            // would be pushed below it, so the upper thumb moves first then.
+            if (Output.i32Ar_MeassuringRange[0] >= sliderRange.upperSlider.Value)
+            {
+                sliderRange.upperSlider.Value = Output.i32Ar_MeassuringRange[1];
+            }
             sliderRange.lowerSlider.Value = Output.i32Ar_MeassuringRange[0];
             sliderRange.upperSlider.Value = Output.i32Ar_MeassuringRange[1];
 

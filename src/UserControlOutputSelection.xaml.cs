@@ -89,12 +89,16 @@ namespace FeelConsumerTool {
             btOutput4.Visibility = activeOutputs.Limit2 ? Visibility.Collapsed : Visibility.Visible;
             btLimit2.Visibility = activeOutputs.Limit2 ? Visibility.Visible : Visibility.Collapsed;
 
-            // An output that is not mounted is collapsed, which overrides the visibility set above
-            // for Output 3 and Output 4.
+            // An output that is not mounted is collapsed; Output 3 and Output 4 stay collapsed
+            // while their limit contact replaces them.
             showOutputButton(btOutput1, AppObjects.Output1, "Output 1");
             showOutputButton(btOutput2, AppObjects.Output2, "Output 2");
-            showOutputButton(btOutput3, AppObjects.Output3, "Output 3");
-            showOutputButton(btOutput4, AppObjects.Output4, "Output 4");
+            if (!activeOutputs.Limit1) {
+                showOutputButton(btOutput3, AppObjects.Output3, "Output 3");
+            }
+            if (!activeOutputs.Limit2) {
+                showOutputButton(btOutput4, AppObjects.Output4, "Output 4");
+            }
             showOutputButton(btOutput5, AppObjects.Output5, "Output 5");
 
             checkOutputSources();
@@ -235,9 +239,7 @@ namespace FeelConsumerTool {
                     // Limit contacts use channels 4 and 5 on the device, after the five analog
                     // outputs at 0 to 4.
                     MesstechnikCommunication.Internal_LimitElement_t limit1 = await readLimitContact(4u);
-                    activeOutputs.Limit1 = limit1.b_LimitisAvtive;
                     MesstechnikCommunication.Internal_LimitElement_t limit2 = await readLimitContact(5u);
-                    activeOutputs.Limit2 = limit2.b_LimitisAvtive;
 
                     // AppObjects and the detail editors change only after every read has
                     // succeeded. An exception before this point leaves the earlier values in
@@ -249,6 +251,8 @@ namespace FeelConsumerTool {
                     AppObjects.Output5 = outputs[4];
                     AppObjects.Limit1 = limit1;
                     AppObjects.Limit2 = limit2;
+                    activeOutputs.Limit1 = limit1.b_LimitisAvtive;
+                    activeOutputs.Limit2 = limit2.b_LimitisAvtive;
 
                     UserControlOutput1.setOutput(AppObjects.Output1);
                     UserControlOutput2.setOutput(AppObjects.Output2);

@@ -121,9 +121,9 @@ namespace FeelConsumerTool
             }
             else if (f_Max <= 0)
             {
-                // For an all-negative range the span comes out as min + max, a negative number.
+                // An all-negative range is drawn like a positive one: span is max - min.
                 b_unipolar = true;
-                f_Span = (f_Min) - (f_Max * -1);
+                f_Span = f_Max - f_Min;
             }
             else
             {

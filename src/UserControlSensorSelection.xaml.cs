@@ -456,7 +456,7 @@ namespace FeelConsumerTool
                     UserControlPressureSensor.setSensor(AppObjects.PressureParameters);
                     UserControlFlowSensor.setSensor(AppObjects.FlowParameters);
                     // The connection is opened and closed within this one call. If an exception is
-                    // thrown before this point, the catch block runs without disconnecting.
+                    // thrown before this point, AppObjects.CommunicationError disconnects.
                     await AppObjects.Communication.Disconnect();
                     // The error count is reset only after a full pass that ended with the
                     // disconnect.

@@ -127,16 +127,15 @@ namespace FeelConsumerTool
             get { return (double)GetValue(LowerValueProperty); }
             set
             {
-                // A value not below UpperValue is stored as value - 1, and the coerce callback
-                // then clamps it to UpperValue. With UpperValue 5, setting 7 stores 6, which is
-                // coerced to 5.
+                // A value not below UpperValue is clamped to UpperValue, as the coerce callback
+                // does. With UpperValue 5, setting 5 or 7 stores 5.
                 if (value < UpperValue)
                 {
                     base.SetValue(LowerValueProperty, value);
                 }
                 else
                 {
-                    base.SetValue(LowerValueProperty, value - 1);
+                    base.SetValue(LowerValueProperty, UpperValue);
                 }
                 checkBackgroundColoring();
             }
@@ -147,15 +146,14 @@ namespace FeelConsumerTool
             get { return (double)(GetValue(UpperValueProperty)); }
             set
             {
-                // This mirrors LowerValue: value + 1 is stored and then raised to at least
-                // LowerValue by coercion.
+                // This mirrors LowerValue: a value not above LowerValue is clamped to LowerValue.
                 if (value > LowerValue)
                 {
                     base.SetValue(UpperValueProperty, value);
                 }
                 else
                 {
-                    base.SetValue(UpperValueProperty, value + 1);
+                    base.SetValue(UpperValueProperty, LowerValue);
                 }
                 checkBackgroundColoring();
             }
@@ -177,7 +175,7 @@ namespace FeelConsumerTool
                 // the span.
                 for (int j = 0; j < 20; j++)
                 {
-                    double tickSize = Math.Abs(Maximum) + Math.Abs(Minimum);
+                    double tickSize = Maximum - Minimum;
                     tickSize = tickSize / 20 * j;
                     tickSize = Minimum + tickSize;
                     Ticks.Add(tickSize);
@@ -279,9 +277,12 @@ namespace FeelConsumerTool
 
         private void upperSlider_ValueChanged(object sender, RoutedPropertyChangedEventArgs<double> e)
         {
-            // The upper thumb's position is recorded on every change so it can be restored after
-            // the thumb is hidden and shown again.
-            oldUpperValue = upperSlider.Value;
+            // The upper thumb's position is recorded on every change while it is shown, so it can
+            // be restored after the thumb is hidden (and parked at Maximum) and shown again.
+            if (upperSlider.Visibility == Visibility.Visible)
+            {
+                oldUpperValue = upperSlider.Value;
+            }
 
             checkBackgroundColoring();
 
@@ -321,10 +322,10 @@ namespace FeelConsumerTool
                         rec2.Fill = new System.Windows.Media.SolidColorBrush(System.Windows.Media.Colors.Green);
                         rec3.Fill = new System.Windows.Media.SolidColorBrush(System.Windows.Media.Colors.Red);
                     }
-                    // The span is |Maximum| + |Minimum|. With Minimum -10, Maximum 10 and
+                    // The span is Maximum - Minimum. With Minimum -10, Maximum 10 and
                     // ActualWidth 200, the span is 20, and a lower thumb at 0 gives rec1 =
                     // 200*0/20 + 200*10/20 = 100.
-                    double width = Math.Abs(Maximum) + Math.Abs(Minimum);
+                    double width = Maximum - Minimum;
                     // With a negative Minimum the offset |Minimum|/span is added, so a thumb at
                     // Minimum maps to width 0.
                     if (Minimum < 0)
@@ -334,7 +335,7 @@ namespace FeelConsumerTool
                     }
                     else
                     {
-                        rec1.Width = lowerSlider.ActualWidth * (lowerSlider.Value / width);
+                        rec1.Width = lowerSlider.ActualWidth * ((lowerSlider.Value - Minimum) / width);
                     }
 
                     if (upperSlider.Visibility == Visibility.Visible)
@@ -355,7 +356,7 @@ namespace FeelConsumerTool
                         }
                         else
                         {
-                            rec2.Width = lowerSlider.ActualWidth * (upperSlider.Value / width) - rec1.Width;
+                            rec2.Width = lowerSlider.ActualWidth * ((upperSlider.Value - Minimum) / width) - rec1.Width;
                         }
 
                         rec2.Margin = new Thickness(rec1.Width, 0, 0, 0);

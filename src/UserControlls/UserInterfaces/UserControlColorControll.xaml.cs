@@ -31,6 +31,9 @@ namespace FeelConsumerTool.UserControlls.UserInterfaces
         /// </summary>
         public event EventHandler ChangedEvent;
 
+        [System.Runtime.InteropServices.DllImport("gdi32.dll")]
+        private static extern bool DeleteObject(IntPtr hObject);
+
         /// <summary>
         /// Constructor
         /// </summary>
@@ -78,9 +81,9 @@ namespace FeelConsumerTool.UserControlls.UserInterfaces
                     }
                 }                
                 
-                // GetHbitmap creates a GDI handle that is passed on here and never released in the
-                // shown code.
+                // ConvertBitmap copies the pixels and frees its GDI handle; the bitmap is then disposed.
                 this.ImageIcon.Source = ConvertBitmap(bitmap);
+                bitmap.Dispose();
 
                 //save set vlaue
                 UInt32 red   = ((System.Windows.Media.Color)this.ColorPicker_Icon.SelectedColor).R;
@@ -105,15 +108,15 @@ namespace FeelConsumerTool.UserControlls.UserInterfaces
         /// <returns></returns>
         private System.Drawing.Bitmap BitmapFromSource(BitmapSource bitmapsource)
         {
-            // The Bitmap is created inside the using block, but it is returned after the stream
-            // has been disposed.
+            // The Bitmap is created inside the using block on its own copy of the stream, which
+            // stays open after outStream is disposed, as GDI+ needs for the Bitmap's lifetime.
             System.Drawing.Bitmap bitmap;
             using (MemoryStream outStream = new MemoryStream())
             {
                 BmpBitmapEncoder enc = new BmpBitmapEncoder();
                 enc.Frames.Add(BitmapFrame.Create(bitmapsource));
                 enc.Save(outStream);
-                bitmap = new System.Drawing.Bitmap(outStream);
+                bitmap = new System.Drawing.Bitmap(new MemoryStream(outStream.ToArray()));
             }
             return bitmap;
         }
@@ -125,8 +128,12 @@ namespace FeelConsumerTool.UserControlls.UserInterfaces
         /// <returns></returns>
         private BitmapSource ConvertBitmap(System.Drawing.Bitmap source)
         {
-            // The picture is created at its own pixel size, and no palette is passed.
-            return System.Windows.Interop.Imaging.CreateBitmapSourceFromHBitmap(source.GetHbitmap(), IntPtr.Zero, Int32Rect.Empty, BitmapSizeOptions.FromEmptyOptions());            
+            // The picture is created at its own pixel size, and no palette is passed. The GDI
+            // handle is deleted once the picture has copied it.
+            IntPtr hBitmap = source.GetHbitmap();
+            BitmapSource bitmapSource = System.Windows.Interop.Imaging.CreateBitmapSourceFromHBitmap(hBitmap, IntPtr.Zero, Int32Rect.Empty, BitmapSizeOptions.FromEmptyOptions());
+            DeleteObject(hBitmap);
+            return bitmapSource;
         }
 
         /// <summary>

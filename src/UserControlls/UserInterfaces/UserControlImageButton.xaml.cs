@@ -25,6 +25,9 @@ namespace FeelConsumerTool.UserControlls.UserInterfaces
         /// </summary>
         ImageSource myImage;
 
+        [System.Runtime.InteropServices.DllImport("gdi32.dll")]
+        private static extern bool DeleteObject(IntPtr hObject);
+
         public event RoutedEventHandler Click;
        
         public UserControlImageButton()
@@ -87,12 +90,13 @@ namespace FeelConsumerTool.UserControlls.UserInterfaces
                 }
             }
             buttonImage.Source = ConvertBitmap(image);
+            image.Dispose();
         }
         
 
         /// <summary>
         /// Round-trips through an in-memory BMP so System.Drawing can read the WPF bitmap. The
-        /// Bitmap is built while the stream is still open.
+        /// Bitmap gets its own copy of the stream, since GDI+ reads it for the Bitmap's lifetime.
         /// </summary>
         private Bitmap BitmapFromSource(BitmapSource bitmapsource)
         {
@@ -103,7 +107,7 @@ namespace FeelConsumerTool.UserControlls.UserInterfaces
                 BmpBitmapEncoder enc = new BmpBitmapEncoder();
                 enc.Frames.Add(BitmapFrame.Create(bitmapsource));
                 enc.Save(outStream);
-                bitmap = new Bitmap(outStream);
+                bitmap = new Bitmap(new MemoryStream(outStream.ToArray()));
 
             }
             return bitmap;
@@ -111,15 +115,18 @@ namespace FeelConsumerTool.UserControlls.UserInterfaces
 
         /// <summary>
         /// Converts the recoloured System.Drawing bitmap back into a WPF source via a GDI bitmap
-        /// handle.
+        /// handle, which is deleted once the source has copied it.
         /// </summary>
         private BitmapSource ConvertBitmap(Bitmap source)
         {
-            return System.Windows.Interop.Imaging.CreateBitmapSourceFromHBitmap(
-                          source.GetHbitmap(),
+            IntPtr hBitmap = source.GetHbitmap();
+            BitmapSource bitmapsource = System.Windows.Interop.Imaging.CreateBitmapSourceFromHBitmap(
+                          hBitmap,
                           IntPtr.Zero,
                           System.Windows.Int32Rect.Empty,
                           BitmapSizeOptions.FromEmptyOptions());
+            DeleteObject(hBitmap);
+            return bitmapsource;
         }
 
         private void UserControl_MouseLeave(object sender, MouseEventArgs e)

@@ -74,6 +74,12 @@ namespace FeelConsumerTool.UserControlls.UserInterfaces
             Slider.Maximum = 100;
             if (b_twoLimits)
             {
+                // An upper limit at or below the current lower thumb would be pushed onto it, so
+                // the lower thumb moves first then.
+                if (d_Limit2 <= Slider.lowerSlider.Value)
+                {
+                    Slider.lowerSlider.Value = d_Limit1;
+                }
                 Slider.upperSlider.Value = d_Limit2;
                 Slider.lowerSlider.Value = d_Limit1;
 

@@ -20,6 +20,10 @@ namespace FeelConsumerTool.UserControlls.UserInterfaces
     {
 
         ImageSource myImage;
+
+        [System.Runtime.InteropServices.DllImport("gdi32.dll")]
+        private static extern bool DeleteObject(IntPtr hObject);
+
         /// <summary>
         /// Number of buttons in wpNewSource; the source picker is offered only when there is more
         /// than one.
@@ -150,6 +154,7 @@ namespace FeelConsumerTool.UserControlls.UserInterfaces
                 }
             }
             buttonImage.Source = ConvertBitmap(image);
+            image.Dispose();
         }
 
         /// <summary>
@@ -185,6 +190,7 @@ namespace FeelConsumerTool.UserControlls.UserInterfaces
                 }
             }
             buttonImage.Source = ConvertBitmap(image);
+            image.Dispose();
         }
 
         private Bitmap BitmapFromSource(BitmapSource bitmapsource)
@@ -196,7 +202,7 @@ namespace FeelConsumerTool.UserControlls.UserInterfaces
                 BmpBitmapEncoder enc = new BmpBitmapEncoder();
                 enc.Frames.Add(BitmapFrame.Create(bitmapsource));
                 enc.Save(outStream);
-                bitmap = new Bitmap(outStream);
+                bitmap = new Bitmap(new MemoryStream(outStream.ToArray()));
 
             }
             return bitmap;
@@ -204,11 +210,14 @@ namespace FeelConsumerTool.UserControlls.UserInterfaces
 
         private BitmapSource ConvertBitmap(Bitmap source)
         {
-            return System.Windows.Interop.Imaging.CreateBitmapSourceFromHBitmap(
-                          source.GetHbitmap(),
+            IntPtr hBitmap = source.GetHbitmap();
+            BitmapSource bitmapsource = System.Windows.Interop.Imaging.CreateBitmapSourceFromHBitmap(
+                          hBitmap,
                           IntPtr.Zero,
                           System.Windows.Int32Rect.Empty,
                           BitmapSizeOptions.FromEmptyOptions());
+            DeleteObject(hBitmap);
+            return bitmapsource;
         }
 
         private void UserControl_MouseLeave(object sender, MouseEventArgs e)

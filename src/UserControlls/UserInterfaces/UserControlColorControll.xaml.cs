@@ -81,7 +81,8 @@ namespace FeelConsumerTool.UserControlls.UserInterfaces
                     }
                 }                
                 
-                // ConvertBitmap copies the pixels and frees its GDI handle; the bitmap is then disposed.
+                // ConvertBitmap copies the pixels and frees its GDI handle; the bitmap is then
+                // disposed.
                 this.ImageIcon.Source = ConvertBitmap(bitmap);
                 bitmap.Dispose();
 

@@ -63,7 +63,7 @@ namespace FeelConsumerTool
 
                 if (item.Title == "VOC")
                 {
-                    if (Sensor == MesstechnikCommunication.Sensor_List_t.VocSensorSGP41)
+                    if (Sensor == MesstechnikCommunication.Sensor_List_t.VOCSensor)
                     {
                         series = item;
                         b_paremExist = true;
@@ -109,7 +109,7 @@ namespace FeelConsumerTool
                 addyAxis(Sensor, Unit);
                 // A sensor not listed here gets an untitled series with no axis key, so it binds
                 // to the default y axis.
-                if (Sensor == MesstechnikCommunication.Sensor_List_t.VocSensorSGP41)
+                if (Sensor == MesstechnikCommunication.Sensor_List_t.VOCSensor)
                 {
                     series.Title = "VOC";
                     series.MarkerType = OxyPlot.MarkerType.Circle;
@@ -171,7 +171,7 @@ namespace FeelConsumerTool
             // Modify the PositionTier property to place the new axis to the right
             yAxis.PositionTier = this.yAxis.Count;
 
-            if (Sensor == MesstechnikCommunication.Sensor_List_t.VocSensorSGP41)
+            if (Sensor == MesstechnikCommunication.Sensor_List_t.VOCSensor)
             {
                 // Axis title "Voc" differs in case from the series title "VOC"; only the series
                 // title is used for lookup.

@@ -70,9 +70,6 @@
               CO2SensorEE895,
               flowSensor,
               NotImplementedSensor,
-              VocSensorSGP41 = VOCSensor,
-              VocSensorSGP30 = VOCSensor,
-              VocSensor = VOCSensor,
           }
           public enum flowSensor_CalculationFormular_t
           {

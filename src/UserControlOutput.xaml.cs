@@ -172,7 +172,7 @@ namespace FeelConsumerTool
             sliderRange.lowerSlider.Value = Output.i32Ar_MeassuringRange[0];
             sliderRange.upperSlider.Value = Output.i32Ar_MeassuringRange[1];
 
-            if (Output.Sensor == Sensor_List_t.VocSensor)
+            if (Output.Sensor == Sensor_List_t.VOCSensor)
             {
                 lSource.Content = "VOC-Sensor";
             }

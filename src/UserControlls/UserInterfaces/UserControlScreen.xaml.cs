@@ -524,7 +524,7 @@ namespace FeelConsumerTool.UserControlls.UserInterfaces
         //event handler for the setting button of the individual sensors, which fires the corresponding event
         private void UserControlScreenMessgroesse_btSettingClicked(object? sender, EventArgs e)
         {
-            if ((sender as UserControlScreenMessgroesse).Sensor == MesstechnikCommunication.Sensor_List_t.VocSensorSGP30)
+            if ((sender as UserControlScreenMessgroesse).Sensor == MesstechnikCommunication.Sensor_List_t.VOCSensor)
             {
                 if (btSettingVOCClicked != null)
                 {

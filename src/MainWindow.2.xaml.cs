@@ -303,9 +303,9 @@ namespace FeelConsumerTool
 
             // Get the x and y coordinates of the element relative to the main window
             Point relativePoint = BtToShow.TransformToAncestor(this).Transform(new Point(0, 0));
-            double xOffset = relativePoint.Y - 40 ; //bc of margins, but maximizing screen keels this working
+            double yOffset = relativePoint.Y - 40 ; //bc of margins, but maximizing screen keels this working
 
-            RectangleActiveButton.Margin = new Thickness(206, xOffset - (Ellipse1ActiveButton.ActualHeight / 2), 0, 0);
+            RectangleActiveButton.Margin = new Thickness(206, yOffset - (Ellipse1ActiveButton.ActualHeight / 2), 0, 0);
 
             Ellipse1ActiveButton.Margin = new Thickness(160, relativePoint.Y - Ellipse1ActiveButton.ActualHeight - 40, 0, 0);
 

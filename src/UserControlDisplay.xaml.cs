@@ -390,12 +390,12 @@ namespace FeelConsumerTool
                 {
                     await AppObjects.Communication.Connect(AppObjects.SerialPortName, 115200);
 
-                    bool b_writeError;
+                    bool b_writeSuccess;
                     // Repeats the write while the communication layer reports busy.
                     // Thread.Sleep(5) blocks the calling thread for 5 ms between attempts.
                     do
                     {
-                        b_writeError = await AppObjects.Communication.write_Payload_DisplayColors("DCC", selectedDisplayColors, 0);
+                        b_writeSuccess = await AppObjects.Communication.write_Payload_DisplayColors("DCC", selectedDisplayColors, 0);
                         if (MesstechnikCommunication.CommunicationWasBusy() == true)
                         {
                             System.Threading.Thread.Sleep(5);
@@ -405,11 +405,11 @@ namespace FeelConsumerTool
 
                     // True is treated as success here. The sensor order is sent only after the
                     // colour write succeeded.
-                    if (b_writeError == true)
+                    if (b_writeSuccess == true)
                     {
                         do
                         {
-                            b_writeError = await AppObjects.Communication.write_Payload_DisplaySensorOrder("DSO", selectedSensors, 0);
+                            b_writeSuccess = await AppObjects.Communication.write_Payload_DisplaySensorOrder("DSO", selectedSensors, 0);
                             if (MesstechnikCommunication.CommunicationWasBusy() == true)
                             {
                                 System.Threading.Thread.Sleep(5);
@@ -420,7 +420,7 @@ namespace FeelConsumerTool
 
                     // If either write did not return true, the local settings stay unchanged and
                     // the button stays visible so the user can send again.
-                    if (b_writeError == true)
+                    if (b_writeSuccess == true)
                     {
                         // The settings are read, changed and assigned back to AppObjects as a
                         // whole. Changing a copy alone would not update the stored settings.

@@ -100,12 +100,12 @@ namespace FeelConsumerTool
                 {
                     await AppObjects.Communication.Connect(AppObjects.SerialPortName, 115200);
 
-                    bool b_writeError;
+                    bool b_writeSuccess;
                     do
                     {
                         // The customer serial number is sent with command ACS and VOCSensor as the
                         // sensor argument. The write is repeated while the link reports busy.
-                        b_writeError = await AppObjects.Communication.write_Payload3_DataString("ACS", Sensor_List_t.VOCSensor, tbCustomerSerialNummber.Text);
+                        b_writeSuccess = await AppObjects.Communication.write_Payload3_DataString("ACS", Sensor_List_t.VOCSensor, tbCustomerSerialNummber.Text);
                         if (MesstechnikCommunication.CommunicationWasBusy() == true)
                         {
                             System.Threading.Thread.Sleep(5);
@@ -115,7 +115,7 @@ namespace FeelConsumerTool
 
                     // True counts as success. Only then is the cached customer serial number
                     // updated and the button hidden.
-                    if (b_writeError == true)
+                    if (b_writeSuccess == true)
                     {
                         DeviceParameters_t temp = AppObjects.DeviceParameters;
                         temp.st_SnCustomer = tbCustomerSerialNummber.Text;

@@ -159,7 +159,7 @@ namespace FeelConsumerTool
             MesstechnikCommunication.LimitContact_SensorConfig CO2Config = LimitCO2.getData();
             MesstechnikCommunication.LimitContact_SensorConfig FlowConfig = LimitFlow.getData();
 
-            uint Limit;
+            uint limitChannel;
             MesstechnikCommunication.Internal_LimitElement_t newLimit;
 
             // The output is chosen by comparing the label text passed to setLimit. Only the exact
@@ -168,12 +168,12 @@ namespace FeelConsumerTool
             // output gets written.
             if (s_LimitName == "Output 3 (Limit 1)")
             {
-                Limit = 4;
+                limitChannel = 4;
                 newLimit = AppObjects.Limit1;
             }
             else
             {
-                Limit = 5;
+                limitChannel = 5;
                 newLimit = AppObjects.Limit2;
             }
 
@@ -197,7 +197,7 @@ namespace FeelConsumerTool
                         // The third argument is the sensor index, which must match the Sensors
                         // index and the order used in updateData: 0 VOC, 1 temperature, 2
                         // humidity, 3 pressure, 4 CO2, 5 flow.
-                        write_success = await AppObjects.Communication.write_Payload_Data2("LCS", Limit, 0, VocConfig.b_Sensor_isActive, false);
+                        write_success = await AppObjects.Communication.write_Payload_Data2("LCS", limitChannel, 0, VocConfig.b_Sensor_isActive, false);
                         if (MesstechnikCommunication.CommunicationWasBusy()) Thread.Sleep(5);
                     } while (MesstechnikCommunication.CommunicationWasBusy());
 
@@ -207,7 +207,7 @@ namespace FeelConsumerTool
 
                     do
                     {
-                        write_success = await AppObjects.Communication.write_Payload_Data2("LCS", Limit, 1, TemperaturConfig.b_Sensor_isActive, false);
+                        write_success = await AppObjects.Communication.write_Payload_Data2("LCS", limitChannel, 1, TemperaturConfig.b_Sensor_isActive, false);
                         if (MesstechnikCommunication.CommunicationWasBusy()) Thread.Sleep(5);
                     } while (MesstechnikCommunication.CommunicationWasBusy());
 
@@ -215,7 +215,7 @@ namespace FeelConsumerTool
 
                     do
                     {
-                        write_success = await AppObjects.Communication.write_Payload_Data2("LCS", Limit, 2, HumidityConfig.b_Sensor_isActive, false);
+                        write_success = await AppObjects.Communication.write_Payload_Data2("LCS", limitChannel, 2, HumidityConfig.b_Sensor_isActive, false);
                         if (MesstechnikCommunication.CommunicationWasBusy()) Thread.Sleep(5);
                     } while (MesstechnikCommunication.CommunicationWasBusy());
 
@@ -223,7 +223,7 @@ namespace FeelConsumerTool
 
                     do
                     {
-                        write_success = await AppObjects.Communication.write_Payload_Data2("LCS", Limit, 3, PressureConfig.b_Sensor_isActive, false);
+                        write_success = await AppObjects.Communication.write_Payload_Data2("LCS", limitChannel, 3, PressureConfig.b_Sensor_isActive, false);
                         if (MesstechnikCommunication.CommunicationWasBusy()) Thread.Sleep(5);
                     } while (MesstechnikCommunication.CommunicationWasBusy());
 
@@ -231,7 +231,7 @@ namespace FeelConsumerTool
 
                     do
                     {
-                        write_success = await AppObjects.Communication.write_Payload_Data2("LCS", Limit, 4, CO2Config.b_Sensor_isActive, false);
+                        write_success = await AppObjects.Communication.write_Payload_Data2("LCS", limitChannel, 4, CO2Config.b_Sensor_isActive, false);
                         if (MesstechnikCommunication.CommunicationWasBusy()) Thread.Sleep(5);
                     } while (MesstechnikCommunication.CommunicationWasBusy());
 
@@ -239,7 +239,7 @@ namespace FeelConsumerTool
 
                     do
                     {
-                        write_success = await AppObjects.Communication.write_Payload_Data2("LCS", Limit, 5, FlowConfig.b_Sensor_isActive, false);
+                        write_success = await AppObjects.Communication.write_Payload_Data2("LCS", limitChannel, 5, FlowConfig.b_Sensor_isActive, false);
                         if (MesstechnikCommunication.CommunicationWasBusy()) Thread.Sleep(5);
                     } while (MesstechnikCommunication.CommunicationWasBusy());
 
@@ -252,7 +252,7 @@ namespace FeelConsumerTool
                     if (VocConfig.b_Sensor_isActive)
                     {
                         InternalData = new MesstechnikCommunication.Internal_LimitParameters_t();
-                        InternalData.ui8_DeviceLimit = (byte)Limit;
+                        InternalData.ui8_DeviceLimit = (byte)limitChannel;
                         InternalData.ui8_DeviceSensor = 0;
                         InternalData.b_CheckOutsideOrInsideThresholds = VocConfig.b_CheckOutsideOrInsideThresholds;
                         InternalData.b_BothOrUpperThresholds = VocConfig.b_BothOrUpperThreshold;
@@ -295,7 +295,7 @@ namespace FeelConsumerTool
                     if (TemperaturConfig.b_Sensor_isActive)
                     {
                         InternalData = new MesstechnikCommunication.Internal_LimitParameters_t();
-                        InternalData.ui8_DeviceLimit = (byte)Limit;
+                        InternalData.ui8_DeviceLimit = (byte)limitChannel;
                         InternalData.ui8_DeviceSensor = 1;
                         InternalData.b_CheckOutsideOrInsideThresholds = TemperaturConfig.b_CheckOutsideOrInsideThresholds;
                         InternalData.b_BothOrUpperThresholds = TemperaturConfig.b_BothOrUpperThreshold;
@@ -329,7 +329,7 @@ namespace FeelConsumerTool
                     if (HumidityConfig.b_Sensor_isActive)
                     {
                         InternalData = new MesstechnikCommunication.Internal_LimitParameters_t();
-                        InternalData.ui8_DeviceLimit = (byte)Limit;
+                        InternalData.ui8_DeviceLimit = (byte)limitChannel;
                         InternalData.ui8_DeviceSensor = 2;
                         InternalData.b_CheckOutsideOrInsideThresholds = HumidityConfig.b_CheckOutsideOrInsideThresholds;
                         InternalData.b_BothOrUpperThresholds = HumidityConfig.b_BothOrUpperThreshold;
@@ -363,7 +363,7 @@ namespace FeelConsumerTool
                     if (PressureConfig.b_Sensor_isActive)
                     {
                         InternalData = new MesstechnikCommunication.Internal_LimitParameters_t();
-                        InternalData.ui8_DeviceLimit = (byte)Limit;
+                        InternalData.ui8_DeviceLimit = (byte)limitChannel;
                         InternalData.ui8_DeviceSensor = 3;
                         InternalData.b_CheckOutsideOrInsideThresholds = PressureConfig.b_CheckOutsideOrInsideThresholds;
                         InternalData.b_BothOrUpperThresholds = PressureConfig.b_BothOrUpperThreshold;
@@ -398,7 +398,7 @@ namespace FeelConsumerTool
                     if (CO2Config.b_Sensor_isActive)
                     {
                         InternalData = new MesstechnikCommunication.Internal_LimitParameters_t();
-                        InternalData.ui8_DeviceLimit = (byte)Limit;
+                        InternalData.ui8_DeviceLimit = (byte)limitChannel;
                         InternalData.ui8_DeviceSensor = 4;
                         InternalData.b_CheckOutsideOrInsideThresholds = CO2Config.b_CheckOutsideOrInsideThresholds;
                         InternalData.b_BothOrUpperThresholds = CO2Config.b_BothOrUpperThreshold;
@@ -432,7 +432,7 @@ namespace FeelConsumerTool
                     if (FlowConfig.b_Sensor_isActive)
                     {
                         InternalData = new MesstechnikCommunication.Internal_LimitParameters_t();
-                        InternalData.ui8_DeviceLimit = (byte)Limit;
+                        InternalData.ui8_DeviceLimit = (byte)limitChannel;
                         InternalData.ui8_DeviceSensor = 5;
                         InternalData.b_CheckOutsideOrInsideThresholds = FlowConfig.b_CheckOutsideOrInsideThresholds;
                         InternalData.b_BothOrUpperThresholds = FlowConfig.b_BothOrUpperThreshold;

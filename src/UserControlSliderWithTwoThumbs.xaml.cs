@@ -325,17 +325,17 @@ namespace FeelConsumerTool
                     // The span is Maximum - Minimum. With Minimum -10, Maximum 10 and
                     // ActualWidth 200, the span is 20, and a lower thumb at 0 gives rec1 =
                     // 200*0/20 + 200*10/20 = 100.
-                    double width = Maximum - Minimum;
+                    double span = Maximum - Minimum;
                     // With a negative Minimum the offset |Minimum|/span is added, so a thumb at
                     // Minimum maps to width 0.
                     if (Minimum < 0)
                     {
-                        rec1.Width = lowerSlider.ActualWidth * (lowerSlider.Value / width)
-                            + lowerSlider.ActualWidth * (Math.Abs(Minimum) / width);
+                        rec1.Width = lowerSlider.ActualWidth * (lowerSlider.Value / span)
+                            + lowerSlider.ActualWidth * (Math.Abs(Minimum) / span);
                     }
                     else
                     {
-                        rec1.Width = lowerSlider.ActualWidth * ((lowerSlider.Value - Minimum) / width);
+                        rec1.Width = lowerSlider.ActualWidth * ((lowerSlider.Value - Minimum) / span);
                     }
 
                     if (upperSlider.Visibility == Visibility.Visible)
@@ -344,8 +344,8 @@ namespace FeelConsumerTool
                         {
                             // Same mapping as rec1, measured up to the upper thumb, minus the
                             // red/green zone already covered by rec1.
-                            double value = lowerSlider.ActualWidth * (upperSlider.Value / width)
-                 + lowerSlider.ActualWidth * (Math.Abs(Minimum) / width) - rec1.Width;
+                            double value = lowerSlider.ActualWidth * (upperSlider.Value / span)
+                 + lowerSlider.ActualWidth * (Math.Abs(Minimum) / span) - rec1.Width;
                             // Clamped at zero so the middle zone never gets a negative width when
                             // the thumbs cross or touch.
                             if (value < 0)
@@ -356,7 +356,7 @@ namespace FeelConsumerTool
                         }
                         else
                         {
-                            rec2.Width = lowerSlider.ActualWidth * ((upperSlider.Value - Minimum) / width) - rec1.Width;
+                            rec2.Width = lowerSlider.ActualWidth * ((upperSlider.Value - Minimum) / span) - rec1.Width;
                         }
 
                         rec2.Margin = new Thickness(rec1.Width, 0, 0, 0);

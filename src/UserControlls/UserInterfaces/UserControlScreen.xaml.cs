@@ -49,15 +49,15 @@ namespace FeelConsumerTool.UserControlls.UserInterfaces
         public void addMessgroesse(MesstechnikCommunication.Sensor_List_t Sensor)
         {
             List<MesstechnikCommunication.Sensor_List_t> displayedSensors = getDisplayedSensors();
-            bool sensorNotPresent = false;
+            bool sensorPresent = false;
             foreach (MesstechnikCommunication.Sensor_List_t sensor in displayedSensors)
             {
                 if (Sensor == sensor)
                 {
-                    sensorNotPresent = true;
+                    sensorPresent = true;
                 }
             }
-            if (sensorNotPresent == false)
+            if (sensorPresent == false)
             {
                 UserControlScreenMessgroesse userControlMessgroesse = new UserControlScreenMessgroesse(Sensor);
                 userControlMessgroesse.PositionPlus += UserControlScreenMessgroesse_PositionPlus;

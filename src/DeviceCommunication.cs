@@ -55,7 +55,7 @@ namespace FeelConsumerTool
         public string st_CustomerUnit;
         public float[] fAr_CustomerMeassuringRange;
         public UInt32 ui32_TimeConstant;
-        public float f_kFaktro;
+        public float f_kFaktor;
         public float f_lowFlowSuppression;
         /// <summary>
         /// Absolute pressure, temperature, cross-sectional area and the calculation formula only

@@ -55,7 +55,7 @@ namespace FeelConsumerTool
 
 
             OxyPlot.Series.LineSeries series = new OxyPlot.Series.LineSeries();
-            bool b_paremExist = false;
+            bool b_seriesExist = false;
             // Titles must match the strings set below exactly, or a second axis and series are
             // created for the same sensor.
             foreach (var item in lineSeries)
@@ -66,7 +66,7 @@ namespace FeelConsumerTool
                     if (Sensor == MesstechnikCommunication.Sensor_List_t.VOCSensor)
                     {
                         series = item;
-                        b_paremExist = true;
+                        b_seriesExist = true;
                     }
                 }
                 else if (item.Title == "Pressure")
@@ -74,7 +74,7 @@ namespace FeelConsumerTool
                     if (Sensor == MesstechnikCommunication.Sensor_List_t.DigitalPressureSensorSMI)
                     {
                         series = item;
-                        b_paremExist = true;
+                        b_seriesExist = true;
                     }
                 }
                 else if (item.Title == "CO2")
@@ -82,7 +82,7 @@ namespace FeelConsumerTool
                     if (Sensor == MesstechnikCommunication.Sensor_List_t.CO2SensorEE895)
                     {
                         series = item;
-                        b_paremExist = true;
+                        b_seriesExist = true;
                     }
                 }
                 else if (item.Title == "Humidity")
@@ -90,7 +90,7 @@ namespace FeelConsumerTool
                     if (Sensor == MesstechnikCommunication.Sensor_List_t.HumiditySensor)
                     {
                         series = item;
-                        b_paremExist = true;
+                        b_seriesExist = true;
                     }
                 }
                 else if (item.Title == "Temperature")
@@ -98,11 +98,11 @@ namespace FeelConsumerTool
                     if (Sensor == MesstechnikCommunication.Sensor_List_t.TemperatureSensor)
                     {
                         series = item;
-                        b_paremExist = true;
+                        b_seriesExist = true;
                     }
                 }
             }
-            if (!b_paremExist)
+            if (!b_seriesExist)
             {
                 // The axis must exist before the series refers to its key, or OxyPlot cannot
                 // resolve YAxisKey when rendering.
@@ -150,7 +150,7 @@ namespace FeelConsumerTool
             lineSeries.Add(series);
             // Adds to the model only for a new series; a series already in a model has that model
             // as Parent.
-            if (!b_paremExist && lineSeries[lineSeries.Count - 1].Parent is not OxyPlot.PlotModel)
+            if (!b_seriesExist && lineSeries[lineSeries.Count - 1].Parent is not OxyPlot.PlotModel)
             {
                 this.Model.Series.Add(lineSeries[lineSeries.Count - 1]);
             }

@@ -378,7 +378,7 @@
               [MarshalAs(UnmanagedType.I1)]
               public bool b_DigitalSensorSHT35TemperatureActivated;
               [MarshalAs(UnmanagedType.I1)]
-              public bool b_DigitalSensorSHT35HumidtiyActivated;
+              public bool b_DigitalSensorSHT35HumidityActivated;
 
               [MarshalAs(UnmanagedType.I1)]
               public bool b_AlarmSHT35;
@@ -419,7 +419,7 @@
                   s_InternalData.i32_partNumber = s_Payload_Temp.i32_partNumber;
                   s_InternalData.b_VOCSensorActivated = s_Payload_Temp.b_DigitalSensorSGP40VOCActivated;
                   s_InternalData.b_TemperatureSensorActivated = s_Payload_Temp.b_DigitalSensorSHT35TemperatureActivated;
-                  s_InternalData.b_HumiditySensorActivated = s_Payload_Temp.b_DigitalSensorSHT35HumidtiyActivated;
+                  s_InternalData.b_HumiditySensorActivated = s_Payload_Temp.b_DigitalSensorSHT35HumidityActivated;
                   s_InternalData.b_AlarmSHT35 = s_Payload_Temp.b_AlarmSHT35;
                   return s_InternalData;
               }
@@ -469,7 +469,7 @@
               Output.i32_partNumber = Data.i32_partNumber;
               Output.b_DigitalSensorSGP40VOCActivated = Data.b_VOCSensorActivated;
               Output.b_DigitalSensorSHT35TemperatureActivated = Data.b_TemperatureSensorActivated;
-              Output.b_DigitalSensorSHT35HumidtiyActivated = Data.b_HumiditySensorActivated;
+              Output.b_DigitalSensorSHT35HumidityActivated = Data.b_HumiditySensorActivated;
               Output.b_AlarmSHT35 = Data.b_AlarmSHT35;
               byte[] data = MesstechnikCommunication.StructToBytes(Output, MesstechnikCommunication.Endianness.LittleEndian);
               return await sendDataToSystem(CMD, data, echo);
@@ -1550,7 +1550,7 @@
           public struct Internal_LimitElement_t
           {
               public LimitContact_SensorConfig[] Sensors;
-              public bool b_LimitisAvtive;
+              public bool b_LimitisActive;
           }
           public struct LimitContact_SensorConfig
           {

@@ -32,9 +32,9 @@ namespace FeelConsumerTool
         private const string st_Humidity_kJ_kg = "kj/kg";
 
         //Temperatur
-        private const string st_Temperaure_K = "°K";
-        private const string st_Temperaure_C = "°C";
-        private const string st_Temperaure_F = "°F";
+        private const string st_Temperature_K = "°K";
+        private const string st_Temperature_C = "°C";
+        private const string st_Temperature_F = "°F";
 
         // VOC
         private const string st_VOC_Index = "voc";
@@ -125,9 +125,9 @@ namespace FeelConsumerTool
             else if (st_Humidity_g_m3 == st_oldUnit) { }
             else if (st_Humidity_kJ_kg == st_oldUnit) { }
             //Temperature DeConverter
-            else if (st_Temperaure_K == st_oldUnit) d_ReturnValue = d_ReturnValue - 273.15;
-            else if (st_Temperaure_C == st_oldUnit) { }
-            else if (st_Temperaure_F == st_oldUnit) d_ReturnValue = 5 * (d_ReturnValue - 32) / 9;
+            else if (st_Temperature_K == st_oldUnit) d_ReturnValue = d_ReturnValue - 273.15;
+            else if (st_Temperature_C == st_oldUnit) { }
+            else if (st_Temperature_F == st_oldUnit) d_ReturnValue = 5 * (d_ReturnValue - 32) / 9;
             //VOC DeConverter
             else if (st_VOC_Index == st_oldUnit) { }
 
@@ -253,9 +253,9 @@ namespace FeelConsumerTool
             else if (st_Humidity_kJ_kg == st_newUnit) d_ReturnValue = d_ReturnValue * 4.5 - 50;
 
             ////Temperature Converter
-            else if (st_Temperaure_K == st_newUnit) d_ReturnValue = d_ReturnValue + 273.15;
-            else if (st_Temperaure_C == st_newUnit) { }
-            else if (st_Temperaure_F == st_newUnit) d_ReturnValue = d_ReturnValue * 1.8 + 32;
+            else if (st_Temperature_K == st_newUnit) d_ReturnValue = d_ReturnValue + 273.15;
+            else if (st_Temperature_C == st_newUnit) { }
+            else if (st_Temperature_F == st_newUnit) d_ReturnValue = d_ReturnValue * 1.8 + 32;
 
             ////VOC Converter
             else if (st_VOC_Index == st_newUnit) { }

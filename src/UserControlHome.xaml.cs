@@ -54,7 +54,7 @@ namespace FeelConsumerTool
                         await AppObjects.Communication.Connect(AppObjects.SerialPortName, 115200);
 
                         InternalData_Components_StandartData_t tempStandartData = await AppObjects.Communication.read_Payload_Components_StandartData("ASD");
-                        InternalData_Valve_Component_t tempValeData = await AppObjects.Communication.read_Payload_Valve_Component("AVD");
+                        InternalData_Valve_Component_t tempValveData = await AppObjects.Communication.read_Payload_Valve_Component("AVD");
 
                         temp.st_softwareVersion = tempStandartData.st_softwareVersion;
                         temp.st_hardwareVersion = tempStandartData.st_pcbVersion;
@@ -66,8 +66,8 @@ namespace FeelConsumerTool
                         // here.
                         temp.st_nextCalibration = "toDo";
                         temp.st_lastCalibration = "toDo";
-                        temp.b_AutoZeroing = tempValeData.b_AutoZeroing;
-                        temp.ui32_AutoZeroingTime = tempValeData.ui32_AutoZeroingTime;
+                        temp.b_AutoZeroing = tempValveData.b_AutoZeroing;
+                        temp.ui32_AutoZeroingTime = tempValveData.ui32_AutoZeroingTime;
 
                         AppObjects.DeviceParameters = temp;
                         await AppObjects.Communication.Disconnect();

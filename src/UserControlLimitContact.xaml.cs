@@ -48,14 +48,14 @@ namespace FeelConsumerTool
             double lowerValue;
             double upperValue;
             bool bothOrUpperThreshold;
-            bool case1;
+            bool checkOutsideOrInsideThresholds;
 
             isActive = Limit.Sensors[0].b_Sensor_isActive;
             lowerValue = (double)Limit.Sensors[0].i16_lowerLimit / 100;
             upperValue = (double)Limit.Sensors[0].i16_upperLimit / 100;
             bothOrUpperThreshold = Limit.Sensors[0].b_BothOrUpperThreshold;
-            case1 = Limit.Sensors[0].b_CheckOutsideOrInsideThresholds;
-            LimitVoc.setData(isActive, lowerValue, upperValue, bothOrUpperThreshold, case1, "VOC-Sensor");
+            checkOutsideOrInsideThresholds = Limit.Sensors[0].b_CheckOutsideOrInsideThresholds;
+            LimitVoc.setData(isActive, lowerValue, upperValue, bothOrUpperThreshold, checkOutsideOrInsideThresholds, "VOC-Sensor");
             // Whether a row is visible depends on the app-wide sensor parameters, not on the
             // limit's own activation flag. An inactive sensor can therefore still be shown, and a
             // hidden sensor still gets its data set.
@@ -72,8 +72,8 @@ namespace FeelConsumerTool
             lowerValue = (double)Limit.Sensors[1].i16_lowerLimit / 100;
             upperValue = (double)Limit.Sensors[1].i16_upperLimit / 100;
             bothOrUpperThreshold = Limit.Sensors[1].b_BothOrUpperThreshold;
-            case1 = Limit.Sensors[1].b_CheckOutsideOrInsideThresholds;
-            LimitTemperatur.setData(isActive, lowerValue, upperValue, bothOrUpperThreshold, case1, "Temperature-Sensor");
+            checkOutsideOrInsideThresholds = Limit.Sensors[1].b_CheckOutsideOrInsideThresholds;
+            LimitTemperatur.setData(isActive, lowerValue, upperValue, bothOrUpperThreshold, checkOutsideOrInsideThresholds, "Temperature-Sensor");
             if (AppObjects.TemperatureParameters.isActive)
             {
                 LimitTemperatur.Visibility = Visibility.Visible;
@@ -87,8 +87,8 @@ namespace FeelConsumerTool
             lowerValue = (double)Limit.Sensors[2].i16_lowerLimit / 100;
             upperValue = (double)Limit.Sensors[2].i16_upperLimit / 100;
             bothOrUpperThreshold = Limit.Sensors[2].b_BothOrUpperThreshold;
-            case1 = Limit.Sensors[2].b_CheckOutsideOrInsideThresholds;
-            LimitHumidity.setData(isActive, lowerValue, upperValue, bothOrUpperThreshold, case1, "Humidity-Sensor");
+            checkOutsideOrInsideThresholds = Limit.Sensors[2].b_CheckOutsideOrInsideThresholds;
+            LimitHumidity.setData(isActive, lowerValue, upperValue, bothOrUpperThreshold, checkOutsideOrInsideThresholds, "Humidity-Sensor");
             if (AppObjects.HumidityParameters.isActive)
             {
                 LimitHumidity.Visibility = Visibility.Visible;
@@ -102,8 +102,8 @@ namespace FeelConsumerTool
             lowerValue = (double)Limit.Sensors[3].i16_lowerLimit / 100;
             upperValue = (double)Limit.Sensors[3].i16_upperLimit / 100;
             bothOrUpperThreshold = Limit.Sensors[3].b_BothOrUpperThreshold;
-            case1 = Limit.Sensors[3].b_CheckOutsideOrInsideThresholds;
-            LimitPressure.setData(isActive, lowerValue, upperValue, bothOrUpperThreshold, case1, "Pressure-Sensor");
+            checkOutsideOrInsideThresholds = Limit.Sensors[3].b_CheckOutsideOrInsideThresholds;
+            LimitPressure.setData(isActive, lowerValue, upperValue, bothOrUpperThreshold, checkOutsideOrInsideThresholds, "Pressure-Sensor");
             if (AppObjects.PressureParameters.isActive)
             {
                 LimitPressure.Visibility = Visibility.Visible;
@@ -117,8 +117,8 @@ namespace FeelConsumerTool
             lowerValue = (double)Limit.Sensors[4].i16_lowerLimit / 100;
             upperValue = (double)Limit.Sensors[4].i16_upperLimit / 100;
             bothOrUpperThreshold = Limit.Sensors[4].b_BothOrUpperThreshold;
-            case1 = Limit.Sensors[4].b_CheckOutsideOrInsideThresholds;
-            LimitCO2.setData(isActive, lowerValue, upperValue, bothOrUpperThreshold, case1, "CO2-Sensor");
+            checkOutsideOrInsideThresholds = Limit.Sensors[4].b_CheckOutsideOrInsideThresholds;
+            LimitCO2.setData(isActive, lowerValue, upperValue, bothOrUpperThreshold, checkOutsideOrInsideThresholds, "CO2-Sensor");
             if (AppObjects.Co2Parameters.isActive)
             {
                 LimitCO2.Visibility = Visibility.Visible;
@@ -132,8 +132,8 @@ namespace FeelConsumerTool
             lowerValue = (double)Limit.Sensors[5].i16_lowerLimit / 100;
             upperValue = (double)Limit.Sensors[5].i16_upperLimit / 100;
             bothOrUpperThreshold = Limit.Sensors[5].b_BothOrUpperThreshold;
-            case1 = Limit.Sensors[5].b_CheckOutsideOrInsideThresholds;
-            LimitFlow.setData(isActive, lowerValue, upperValue, bothOrUpperThreshold, case1, "Flow-Sensor");
+            checkOutsideOrInsideThresholds = Limit.Sensors[5].b_CheckOutsideOrInsideThresholds;
+            LimitFlow.setData(isActive, lowerValue, upperValue, bothOrUpperThreshold, checkOutsideOrInsideThresholds, "Flow-Sensor");
             if (AppObjects.FlowParameters.isActive)
             {
                 LimitFlow.Visibility = Visibility.Visible;

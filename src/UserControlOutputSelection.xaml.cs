@@ -251,8 +251,8 @@ namespace FeelConsumerTool {
                     AppObjects.Output5 = outputs[4];
                     AppObjects.Limit1 = limit1;
                     AppObjects.Limit2 = limit2;
-                    activeOutputs.Limit1 = limit1.b_LimitisAvtive;
-                    activeOutputs.Limit2 = limit2.b_LimitisAvtive;
+                    activeOutputs.Limit1 = limit1.b_LimitisActive;
+                    activeOutputs.Limit2 = limit2.b_LimitisActive;
 
                     UserControlOutput1.setOutput(AppObjects.Output1);
                     UserControlOutput2.setOutput(AppObjects.Output2);
@@ -280,8 +280,8 @@ namespace FeelConsumerTool {
             MesstechnikCommunication.Internal_LimitElement_t limit = default(MesstechnikCommunication.Internal_LimitElement_t);
             // Six slots, matching the sensor loop below.
             limit.Sensors = new MesstechnikCommunication.LimitContact_SensorConfig[6];
-            limit.b_LimitisAvtive = await AppObjects.Communication.read_Payload_Data("LCL", limitChannel, false) != 0;
-            if (limit.b_LimitisAvtive) {
+            limit.b_LimitisActive = await AppObjects.Communication.read_Payload_Data("LCL", limitChannel, false) != 0;
+            if (limit.b_LimitisActive) {
                 for (uint sensor = 0u; sensor < 6u; sensor++) {
                     // "LCS" only reports whether the slot is used. Its parameters are read only
                     // for slots that report true.

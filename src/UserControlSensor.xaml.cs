@@ -54,7 +54,7 @@ namespace FeelConsumerTool
             // The flow values are read only for the flow sensor, so only its view shows them.
             if (Sensor.sensorTyp == Sensor_List_t.flowSensor)
             {
-                lKFactor.Content = Sensor.f_kFaktro.ToString();
+                lKFactor.Content = Sensor.f_kFaktor.ToString();
                 lAbsPressure.Content = Sensor.f_absPressure.ToString();
                 lTemperature.Content = Sensor.f_Temperature.ToString();
                 lCrossSectionalArea.Content = Sensor.f_crossSectionalArea.ToString();

@@ -40,7 +40,7 @@ namespace FeelConsumerTool
 
             UserControlCo2Sensor.setSensorName("CO2 Sensor");
             UserControlHumiditySensor.setSensorName("Humidity Sensor");
-            UserControlTemperaureSensor.setSensorName("Temperature Sensor");
+            UserControlTemperatureSensor.setSensorName("Temperature Sensor");
             UserControlVocSensor.setSensorName("VOC Sensor");
             UserControlPressureSensor.setSensorName("Pressure Sensor");
             UserControlFlowSensor.setSensorName("Flow Sensor");
@@ -54,7 +54,7 @@ namespace FeelConsumerTool
         {
             UserControlCo2Sensor.startAutomatedReading();
             UserControlHumiditySensor.startAutomatedReading();
-            UserControlTemperaureSensor.startAutomatedReading();
+            UserControlTemperatureSensor.startAutomatedReading();
             UserControlVocSensor.startAutomatedReading();
             UserControlPressureSensor.startAutomatedReading();
             UserControlFlowSensor.startAutomatedReading();
@@ -63,7 +63,7 @@ namespace FeelConsumerTool
         {
             UserControlCo2Sensor.stopAutomatedReading();
             UserControlHumiditySensor.stopAutomatedReading();
-            UserControlTemperaureSensor.stopAutomatedReading();
+            UserControlTemperatureSensor.stopAutomatedReading();
             UserControlVocSensor.stopAutomatedReading();
             UserControlPressureSensor.stopAutomatedReading();
             UserControlFlowSensor.stopAutomatedReading();
@@ -207,8 +207,8 @@ namespace FeelConsumerTool
 
         public void btTemperature_Click(object sender, System.Windows.RoutedEventArgs e)
         {
-            UserControlTemperaureSensor.updateData();
-            UserControlTemperaureSensor.Visibility = Visibility.Visible;
+            UserControlTemperatureSensor.updateData();
+            UserControlTemperatureSensor.Visibility = Visibility.Visible;
         }
         public void btPressure_Click(object sender, System.Windows.RoutedEventArgs e)
         {
@@ -257,8 +257,8 @@ namespace FeelConsumerTool
                     // A zero reply to SCs means the sensor is absent. Any other value, including a
                     // negative one, counts as fitted and leads to the full set of reads. The same
                     // pattern is repeated for each sensor below.
-                    int ssts = await AppObjects.Communication.read_Payload_Data("SCs", (UInt32)VocParameters.sensorTyp, false);
-                    if (ssts == 0)
+                    int i32_VocStatus = await AppObjects.Communication.read_Payload_Data("SCs", (UInt32)VocParameters.sensorTyp, false);
+                    if (i32_VocStatus == 0)
                     {
                         activeSensors.VOCSensorActive = false;
                         VocParameters.isActive = false;
@@ -286,8 +286,8 @@ namespace FeelConsumerTool
                         VocParameters.f_MessuredValue = s_MeasuredData.f_data;
                     }
 
-                    int stst = await AppObjects.Communication.read_Payload_Data("SCs", (UInt32)TemperatureParameters.sensorTyp, false);
-                    if (stst == 0)
+                    int i32_TemperatureStatus = await AppObjects.Communication.read_Payload_Data("SCs", (UInt32)TemperatureParameters.sensorTyp, false);
+                    if (i32_TemperatureStatus == 0)
                     {
                         TemperatureParameters.isActive = false;
                         activeSensors.TemperatureSensorActive = false;
@@ -310,8 +310,8 @@ namespace FeelConsumerTool
                         TemperatureParameters.f_MessuredValue = s_MeasuredData.f_data;
                     }
 
-                    int shst = await AppObjects.Communication.read_Payload_Data("SCs", (UInt32)HumidityParameters.sensorTyp, false);
-                    if (shst == 0)
+                    int i32_HumidityStatus = await AppObjects.Communication.read_Payload_Data("SCs", (UInt32)HumidityParameters.sensorTyp, false);
+                    if (i32_HumidityStatus == 0)
                     {
                         HumidityParameters.isActive = false;
                         activeSensors.HumiditySensorActive = false;
@@ -333,8 +333,8 @@ namespace FeelConsumerTool
                         HumidityParameters.ui32_TimeConstant = (UInt32)i32_TimeConstant;
                         HumidityParameters.f_MessuredValue = s_MeasuredData.f_data;
                     }
-                    int spsst = await AppObjects.Communication.read_Payload_Data("SCs", (UInt32)PressureParameters.sensorTyp, false);
-                    if (spsst == 0)
+                    int i32_PressureStatus = await AppObjects.Communication.read_Payload_Data("SCs", (UInt32)PressureParameters.sensorTyp, false);
+                    if (i32_PressureStatus == 0)
                     {
                         PressureParameters.isActive = false;
                         activeSensors.PressureSensorActive = false;
@@ -356,8 +356,8 @@ namespace FeelConsumerTool
                         PressureParameters.ui32_TimeConstant = (UInt32)i32_TimeConstant;
                         PressureParameters.f_MessuredValue = s_MeasuredData.f_data;
                     }
-                    int skst = await AppObjects.Communication.read_Payload_Data("SCs", (UInt32)Co2Parameters.sensorTyp, false);
-                    if (skst == 0)
+                    int i32_Co2Status = await AppObjects.Communication.read_Payload_Data("SCs", (UInt32)Co2Parameters.sensorTyp, false);
+                    if (i32_Co2Status == 0)
                     {
                         Co2Parameters.isActive = false;
                         activeSensors.Co2SensorActive = false;
@@ -379,8 +379,8 @@ namespace FeelConsumerTool
                         Co2Parameters.ui32_TimeConstant = (UInt32)i32_TimeConstant;
                         Co2Parameters.f_MessuredValue = s_MeasuredData.f_data;
                     }
-                    int sfst = await AppObjects.Communication.read_Payload_Data("SCs", (UInt32)FlowParameters.sensorTyp, false);
-                    if (sfst == 0)
+                    int i32_FlowStatus = await AppObjects.Communication.read_Payload_Data("SCs", (UInt32)FlowParameters.sensorTyp, false);
+                    if (i32_FlowStatus == 0)
                     {
                         FlowParameters.isActive = false;
                         activeSensors.FlowSensorActive = false;
@@ -399,7 +399,7 @@ namespace FeelConsumerTool
                         // the flow sensor is fitted. Otherwise the copied FlowParameters keep
                         // whatever they held before.
                         float k_Faktor = await AppObjects.Communication.read_Payload_FloatData("SFK", (UInt32)FlowParameters.sensorTyp, false);
-                        FlowParameters.f_kFaktro = k_Faktor;
+                        FlowParameters.f_kFaktor = k_Faktor;
 
                         float p_Abs = await AppObjects.Communication.read_Payload_FloatData("SFP", (UInt32)FlowParameters.sensorTyp, false);
                         FlowParameters.f_absPressure = p_Abs;
@@ -421,12 +421,13 @@ namespace FeelConsumerTool
                         {
                             FlowParameters.e_CalculationFormular = flowSensor_CalculationFormular_t.CalculationFormular_Advanced;
                         }
-                        int fft = await AppObjects.Communication.read_Payload_Data("SFS", (UInt32)FlowParameters.sensorTyp, false);
+                        int i32_LowFlowSuppression = await AppObjects.Communication.read_Payload_Data("SFS", (UInt32)FlowParameters.sensorTyp, false);
                         // SFS is read as a fraction of ten thousand of the larger magnitude of the
                         // two customer range limits, so the cutoff is in the customer unit and
-                        // holds for ranges that are negative or cross zero. With fft = 250 and a
-                        // customer range of -20 to 100, this gives 250 / 10000 * 100 = 2.5.
-                        FlowParameters.f_lowFlowSuppression = (float)((fft / 10000.0) * System.Math.Max(System.Math.Abs(s_RangeUnit.fAr_meassuringRange[1]), System.Math.Abs(s_RangeUnit.fAr_meassuringRange[0])));
+                        // holds for ranges that are negative or cross zero. With
+                        // i32_LowFlowSuppression = 250 and a customer range of -20 to 100, this
+                        // gives 250 / 10000 * 100 = 2.5.
+                        FlowParameters.f_lowFlowSuppression = (float)((i32_LowFlowSuppression / 10000.0) * System.Math.Max(System.Math.Abs(s_RangeUnit.fAr_meassuringRange[1]), System.Math.Abs(s_RangeUnit.fAr_meassuringRange[0])));
 
                         FlowParameters.fAr_BaseMeassuringRange = s_InternalData.fAr_meassuringRange;
                         FlowParameters.st_BaseUnit = UnitConverter.AsciiToUnitText(s_InternalData.st_unit);
@@ -451,7 +452,7 @@ namespace FeelConsumerTool
                     // shows the same data as AppObjects.
                     UserControlCo2Sensor.setSensor(AppObjects.Co2Parameters);
                     UserControlHumiditySensor.setSensor(AppObjects.HumidityParameters);
-                    UserControlTemperaureSensor.setSensor(AppObjects.TemperatureParameters);
+                    UserControlTemperatureSensor.setSensor(AppObjects.TemperatureParameters);
                     UserControlVocSensor.setSensor(AppObjects.VocParameters);
                     UserControlPressureSensor.setSensor(AppObjects.PressureParameters);
                     UserControlFlowSensor.setSensor(AppObjects.FlowParameters);
@@ -484,7 +485,7 @@ namespace FeelConsumerTool
             UserControlVocSensor.Visibility = Visibility.Hidden;
             UserControlCo2Sensor.Visibility = Visibility.Hidden;
             UserControlHumiditySensor.Visibility = Visibility.Hidden;
-            UserControlTemperaureSensor.Visibility = Visibility.Hidden;
+            UserControlTemperatureSensor.Visibility = Visibility.Hidden;
             UserControlPressureSensor.Visibility = Visibility.Hidden;
             UserControlFlowSensor.Visibility = Visibility.Hidden;
             return;

@@ -80,7 +80,7 @@ namespace FeelConsumerTool.UserControlls.UserInterfaces
         /// </summary>
         private void UserControl_MouseEnter(object sender, MouseEventArgs e)
         {
-            uint number_off_Buttons = 2;
+            uint number_of_Buttons = 2;
             if (this.PlusActive == true)
                 btPlus.Visibility = Visibility.Visible;
             else
@@ -89,25 +89,25 @@ namespace FeelConsumerTool.UserControlls.UserInterfaces
             if(leftActive == true)
             {
                 btLeft.Visibility = Visibility.Visible;
-                number_off_Buttons = number_off_Buttons + 1;
+                number_of_Buttons = number_of_Buttons + 1;
             }
             if (rightActive == true)
             {
                 btRight.Visibility = Visibility.Visible;
-                number_off_Buttons = number_off_Buttons + 1;
+                number_of_Buttons = number_of_Buttons + 1;
             }
             if (downActive == true)
             {
                 btDown.Visibility = Visibility.Visible;
-                number_off_Buttons = number_off_Buttons + 1;
+                number_of_Buttons = number_of_Buttons + 1;
             }
             if (upActive == true)
             {
                 btUp.Visibility = Visibility.Visible;
-                number_off_Buttons = number_off_Buttons + 1;
+                number_of_Buttons = number_of_Buttons + 1;
             }
             // With no move buttons, minus and settings stretch over both rows to fill the tile.
-            if (number_off_Buttons == 2)
+            if (number_of_Buttons == 2)
             {
                 Grid.SetRowSpan(btMinus, 2);
                 Grid.SetRowSpan(btSettings, 2);
@@ -119,7 +119,7 @@ namespace FeelConsumerTool.UserControlls.UserInterfaces
             }
             // Exactly one move button: it spans the whole bottom row, e.g. only right active gives
             // 3.
-            if (number_off_Buttons == 3)
+            if (number_of_Buttons == 3)
             {
                 Grid.SetColumn(btLeft, 0);
                 Grid.SetColumn(btRight, 0);
@@ -140,7 +140,7 @@ namespace FeelConsumerTool.UserControlls.UserInterfaces
             // Two move buttons: left and up share column 0, right and down share column 1. With
             // three or four move buttons the shared cells overlap and columns keep their last
             // assignment.
-            if (number_off_Buttons == 4)
+            if (number_of_Buttons == 4)
             {
                 Grid.SetColumn(btLeft, 0);
                 Grid.SetColumn(btRight, 1);

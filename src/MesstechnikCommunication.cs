@@ -429,7 +429,7 @@
           {
               Payload_InterData_FeelSlave_Main_t Output = new();
               // This frame always addresses device 0.
-              Output.ui8_Device = (byte)0;
+              Output.ui8_Device = 0;
 
               unsafe
               {
@@ -498,7 +498,7 @@
           /// </summary>
           public async Task<InternalData_Valve_Component_t> read_Payload_Valve_Component(string CMD, bool echo = false)
           {
-              byte ui8_Device = (byte)0;
+              byte ui8_Device = 0;
               InternalData_Valve_Component_t ret = new();
               int sizeBuf = Marshal.SizeOf<Payload_Valve_Component_t>();
               byte[] rawData = await getDataOfSystem(CMD, ui8_Device, sizeBuf, echo);

@@ -89,7 +89,7 @@ namespace FeelConsumerTool
                 btVOC.Height = 200;
                 btVOC.Width = 200;
                 btVOC.Margin = new Thickness(20, 20, 20, 20);
-                wpSensors.Children.Add((UserControlImageButton)btVOC);
+                wpSensors.Children.Add(btVOC);
                 i_SensorCount++;
             }
             if (activeSensors.HumiditySensorActive)
@@ -100,7 +100,7 @@ namespace FeelConsumerTool
                 btHumidity.Height = 200;
                 btHumidity.Width = 200;
                 btHumidity.Margin = new Thickness(20, 20, 20, 20);
-                wpSensors.Children.Add((UserControlImageButton)btHumidity);
+                wpSensors.Children.Add(btHumidity);
                 i_SensorCount++;
             }
             if (activeSensors.TemperatureSensorActive)
@@ -111,7 +111,7 @@ namespace FeelConsumerTool
                 btTemperatur.Height = 200;
                 btTemperatur.Width = 200;
                 btTemperatur.Margin = new Thickness(20, 20, 20, 20);
-                wpSensors.Children.Add((UserControlImageButton)btTemperatur);
+                wpSensors.Children.Add(btTemperatur);
                 i_SensorCount++;
             }
             if (activeSensors.PressureSensorActive)
@@ -122,7 +122,7 @@ namespace FeelConsumerTool
                 btPressure.Height = 200;
                 btPressure.Width = 200;
                 btPressure.Margin = new Thickness(20, 20, 20, 20);
-                wpSensors.Children.Add((UserControlImageButton)btPressure);
+                wpSensors.Children.Add(btPressure);
                 i_SensorCount++;
             }
             if (activeSensors.FlowSensorActive)
@@ -133,7 +133,7 @@ namespace FeelConsumerTool
                 btFlow.Height = 200;
                 btFlow.Width = 200;
                 btFlow.Margin = new Thickness(20, 20, 20, 20);
-                wpSensors.Children.Add((UserControlImageButton)btFlow);
+                wpSensors.Children.Add(btFlow);
                 i_SensorCount++;
             }
             if (activeSensors.Co2SensorActive)
@@ -144,7 +144,7 @@ namespace FeelConsumerTool
                 btCo2.Height = 200;
                 btCo2.Width = 200;
                 btCo2.Margin = new Thickness(20, 20, 20, 20);
-                wpSensors.Children.Add((UserControlImageButton)btCo2);
+                wpSensors.Children.Add(btCo2);
                 i_SensorCount++;
             }
             // When exactly one sensor is fitted, its detail view opens directly and the user does

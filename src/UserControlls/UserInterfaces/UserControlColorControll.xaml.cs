@@ -70,13 +70,13 @@ namespace FeelConsumerTool.UserControlls.UserInterfaces
                         // 150 becomes background-coloured.
                         if (bitmap.GetPixel(x,y).R < 150)
                         {
-                            bitmap.SetPixel(x, y, System.Drawing.Color.FromArgb(255, (int)((System.Windows.Media.Color)this.ColorPicker_Icon.SelectedColor).R, (int)((System.Windows.Media.Color)this.ColorPicker_Icon.SelectedColor).G, (int)((System.Windows.Media.Color)this.ColorPicker_Icon.SelectedColor).B));
+                            bitmap.SetPixel(x, y, System.Drawing.Color.FromArgb(255, ((System.Windows.Media.Color)this.ColorPicker_Icon.SelectedColor).R, ((System.Windows.Media.Color)this.ColorPicker_Icon.SelectedColor).G, ((System.Windows.Media.Color)this.ColorPicker_Icon.SelectedColor).B));
                         }
                         else
                         {
                             // This branch reads the background picker without a null check. If no
                             // background colour has been chosen yet, the cast throws.
-                            bitmap.SetPixel(x, y, System.Drawing.Color.FromArgb(255, (int)((System.Windows.Media.Color)this.ColorPicker_Background.SelectedColor).R, (int)((System.Windows.Media.Color)this.ColorPicker_Background.SelectedColor).G, (int)((System.Windows.Media.Color)this.ColorPicker_Background.SelectedColor).B));
+                            bitmap.SetPixel(x, y, System.Drawing.Color.FromArgb(255, ((System.Windows.Media.Color)this.ColorPicker_Background.SelectedColor).R, ((System.Windows.Media.Color)this.ColorPicker_Background.SelectedColor).G, ((System.Windows.Media.Color)this.ColorPicker_Background.SelectedColor).B));
                         }
                     }
                 }                

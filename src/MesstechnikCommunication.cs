@@ -109,12 +109,11 @@
               s_payload_DataLevel.ui8_Level = (byte)Level;
               unsafe
               {
-                  byte* data = s_payload_DataLevel.cAr_Data;
                   // Only the first 10 characters are sent, and each char is truncated to its low
                   // byte. Characters outside the 0 to 255 range are therefore changed.
                   for (int i = 0; i < Passwort.Length && i < 10; i++)
                   {
-                      data[i] = (byte)(Passwort[i]);
+                      s_payload_DataLevel.cAr_Data[i] = (byte)(Passwort[i]);
                   }
               }
               byte[] data1 = MesstechnikCommunication.StructToBytes(s_payload_DataLevel, Endianness.LittleEndian);
@@ -155,18 +154,13 @@
               {
                   Payload_Components_StandartData_t s_Payload_Temp = MesstechnikCommunication.BytesToStruct<Payload_Components_StandartData_t>(rawData, MesstechnikCommunication.Endianness.LittleEndian);
                   InternalData_Components_StandartData_t s_InternalData = new InternalData_Components_StandartData_t();
-                  byte* data1 = s_Payload_Temp.cAr_softwareVersion;
                   // The fixed-length field is decoded in full, so any trailing zero bytes remain
                   // in the string as '\0' characters instead of ending it.
-                  s_InternalData.st_softwareVersion = Encoding.Default.GetString(data1, MAX_SW_VERSION_LENGTH);
-                  byte* data2 = s_Payload_Temp.cAr_pcbVersion;
-                  s_InternalData.st_pcbVersion = Encoding.Default.GetString(data2, MAX_PCB_VERSION_LENGTH);
-                  byte* data3 = s_Payload_Temp.cAr_Sn;
-                  s_InternalData.st_Sn = Encoding.Default.GetString(data3, MAX_SN_LENGTH);
-                  byte* data4 = s_Payload_Temp.cAr_SnCustomer;
-                  s_InternalData.st_SnCustomer = Encoding.Default.GetString(data4, MAX_SN_LENGTH);
-                  byte* data5 = s_Payload_Temp.cAr_TypKey;
-                  s_InternalData.st_TypKey = Encoding.Default.GetString(data5, MAX_TK_LEN);
+                  s_InternalData.st_softwareVersion = Encoding.Default.GetString(s_Payload_Temp.cAr_softwareVersion, MAX_SW_VERSION_LENGTH);
+                  s_InternalData.st_pcbVersion = Encoding.Default.GetString(s_Payload_Temp.cAr_pcbVersion, MAX_PCB_VERSION_LENGTH);
+                  s_InternalData.st_Sn = Encoding.Default.GetString(s_Payload_Temp.cAr_Sn, MAX_SN_LENGTH);
+                  s_InternalData.st_SnCustomer = Encoding.Default.GetString(s_Payload_Temp.cAr_SnCustomer, MAX_SN_LENGTH);
+                  s_InternalData.st_TypKey = Encoding.Default.GetString(s_Payload_Temp.cAr_TypKey, MAX_TK_LEN);
                   s_InternalData.i32_partNumber = s_Payload_Temp.i32_partNumber;
 
                   return s_InternalData;
@@ -224,12 +218,9 @@
                   if (ui8_temp == s_Payload_Temp.ui8_Device)
                   {
 
-                      byte* data1 = s_Payload_Temp.cAr_typ;
-                      s_InternalData.st_typ = Encoding.Default.GetString(data1, MAX_TYP_LENGTH);
-                      byte* data2 = s_Payload_Temp.cAr_unit;
-                      s_InternalData.st_unit = Encoding.Default.GetString(data2, MAX_UNIT_LENGTH);
-                      byte* data3 = s_Payload_Temp.cAr_version;
-                      s_InternalData.st_version = Encoding.Default.GetString(data3, MAX_VERSION_LENGTH);
+                      s_InternalData.st_typ = Encoding.Default.GetString(s_Payload_Temp.cAr_typ, MAX_TYP_LENGTH);
+                      s_InternalData.st_unit = Encoding.Default.GetString(s_Payload_Temp.cAr_unit, MAX_UNIT_LENGTH);
+                      s_InternalData.st_version = Encoding.Default.GetString(s_Payload_Temp.cAr_version, MAX_VERSION_LENGTH);
                       s_InternalData.fAr_meassuringRange = new float[NUMBER_OF_MEASURING_RANGE];
                       for (int i = 0; i < 2; i++)
                       {
@@ -302,8 +293,7 @@
 
                   if (ui8_Device == s_Payload_Temp.ui8_Device)
                   {
-                      byte* data1 = s_Payload_Temp.cAr_unit;
-                      s_InternalData.st_unit = Encoding.Default.GetString(data1, MAX_UNIT_LENGTH);
+                      s_InternalData.st_unit = Encoding.Default.GetString(s_Payload_Temp.cAr_unit, MAX_UNIT_LENGTH);
                       s_InternalData.i32_data = s_Payload_Temp.i32_data;
                       s_InternalData.i8_status = s_Payload_Temp.i8_status;
                       s_InternalData.ui32_time = s_Payload_Temp.ui32_time;
@@ -346,8 +336,7 @@
 
                   if (ui8_Device == s_Payload_Temp.ui8_Device)
                   {
-                      byte* data1 = s_Payload_Temp.cAr_unit;
-                      s_InternalData.st_unit = Encoding.Default.GetString(data1, MAX_UNIT_LENGTH);
+                      s_InternalData.st_unit = Encoding.Default.GetString(s_Payload_Temp.cAr_unit, MAX_UNIT_LENGTH);
                       s_InternalData.f_data = s_Payload_Temp.f_data;
                       s_InternalData.i8_status = s_Payload_Temp.i8_status;
                       s_InternalData.ui32_time = s_Payload_Temp.ui32_time;
@@ -408,14 +397,10 @@
               {
                   Payload_InterData_FeelSlave_Main_t s_Payload_Temp = MesstechnikCommunication.BytesToStruct<Payload_InterData_FeelSlave_Main_t>(rawData, MesstechnikCommunication.Endianness.LittleEndian);
                   InternalData_FeelSlave_App_main s_InternalData = new();
-                  byte* data1 = s_Payload_Temp.cAr_softwareVersion;
-                  s_InternalData.st_softwareVersion = Encoding.Default.GetString(data1, MAX_SW_VERSION_LENGTH);
-                  byte* data2 = s_Payload_Temp.cAr_pcbVersion;
-                  s_InternalData.st_pcbVersion = Encoding.Default.GetString(data2, MAX_PCB_VERSION_LENGTH);
-                  byte* data3 = s_Payload_Temp.cAr_Sn;
-                  s_InternalData.st_Sn = Encoding.Default.GetString(data3, MAX_SN_LENGTH);
-                  byte* data4 = s_Payload_Temp.cAr_SnCustomer;
-                  s_InternalData.st_SnCustomer = Encoding.Default.GetString(data4, MAX_SN_LENGTH);
+                  s_InternalData.st_softwareVersion = Encoding.Default.GetString(s_Payload_Temp.cAr_softwareVersion, MAX_SW_VERSION_LENGTH);
+                  s_InternalData.st_pcbVersion = Encoding.Default.GetString(s_Payload_Temp.cAr_pcbVersion, MAX_PCB_VERSION_LENGTH);
+                  s_InternalData.st_Sn = Encoding.Default.GetString(s_Payload_Temp.cAr_Sn, MAX_SN_LENGTH);
+                  s_InternalData.st_SnCustomer = Encoding.Default.GetString(s_Payload_Temp.cAr_SnCustomer, MAX_SN_LENGTH);
                   s_InternalData.i32_partNumber = s_Payload_Temp.i32_partNumber;
                   s_InternalData.b_VOCSensorActivated = s_Payload_Temp.b_DigitalSensorSGP40VOCActivated;
                   s_InternalData.b_TemperatureSensorActivated = s_Payload_Temp.b_DigitalSensorSHT35TemperatureActivated;
@@ -562,10 +547,8 @@
                   s_Internal_AnalogOut.i32Ar_outputRange = new Int32[NUMBER_OF_MEASURING_RANGE];
                   if (ui8_Device == s_Payload_AnalogOut.ui8_Device)
                   {
-                      byte* data1 = s_Payload_AnalogOut.cAr_unit;
-                      s_Internal_AnalogOut.s_Unit = Encoding.Default.GetString(data1, MAX_UNIT_LENGTH);
-                      byte* data2 = s_Payload_AnalogOut.cAr_version;
-                      s_Internal_AnalogOut.s_Version = Encoding.Default.GetString(data2, MAX_VERSION_LENGTH);
+                      s_Internal_AnalogOut.s_Unit = Encoding.Default.GetString(s_Payload_AnalogOut.cAr_unit, MAX_UNIT_LENGTH);
+                      s_Internal_AnalogOut.s_Version = Encoding.Default.GetString(s_Payload_AnalogOut.cAr_version, MAX_VERSION_LENGTH);
                       for (int i = 0; i < NUMBER_OF_MEASURING_RANGE; i++)
                       {
                           s_Internal_AnalogOut.i32Ar_outputRange[i] = s_Payload_AnalogOut.i32Ar_outputRange[i];
@@ -1212,10 +1195,9 @@
                   Payload1_DataString_t s_Payload_Temp = BytesToStruct<Payload1_DataString_t>(rawData, Endianness.LittleEndian);
                   if (ui8_Device == s_Payload_Temp.ui8_Device)
                   {
-                      byte* data1 = s_Payload_Temp.cAr_Data;
                       // The fixed 10-byte field is decoded in full, so trailing zero bytes remain
                       // in the string.
-                      return Encoding.Default.GetString(data1, MAX_UNIT_LENGTH);
+                      return Encoding.Default.GetString(s_Payload_Temp.cAr_Data, MAX_UNIT_LENGTH);
                   }
                   else
                   {
@@ -1256,8 +1238,7 @@
                   Payload3_DataString_t s_Payload_Temp = BytesToStruct<Payload3_DataString_t>(rawData, Endianness.LittleEndian);
                   if (ui8_Device == s_Payload_Temp.ui8_Device)
                   {
-                      byte* data1 = s_Payload_Temp.cAr_Data;
-                      return Encoding.Default.GetString(data1, MAX_TYP_LENGTH);
+                      return Encoding.Default.GetString(s_Payload_Temp.cAr_Data, MAX_TYP_LENGTH);
                   }
                   else
                   {
@@ -1272,12 +1253,11 @@
               s_Payload.ui8_Device = (byte)ID;
               unsafe
               {
-                  byte* data1 = s_Payload.cAr_Data;
                   // Only the first MAX_TYP_LENGTH characters are sent, each char truncated to its
                   // low byte. A shorter text leaves the remaining bytes zero.
                   for (int i = 0; i < Text.Length && i < MAX_TYP_LENGTH; i++)
                   {
-                      data1[i] = (byte)Text[i];
+                      s_Payload.cAr_Data[i] = (byte)Text[i];
                   }
               }
               byte[] data = StructToBytes(s_Payload, Endianness.LittleEndian);
@@ -1326,8 +1306,7 @@
                   Payload_SensorCustomRange_t s_Payload_CustomRange = MesstechnikCommunication.BytesToStruct<Payload_SensorCustomRange_t>(rawData, MesstechnikCommunication.Endianness.LittleEndian);
                   if (ui8_Device == s_Payload_CustomRange.ui8_Device)
                   {
-                      byte* data1 = s_Payload_CustomRange.cAr_unit;
-                      s_Data.st_unit = Encoding.Default.GetString(data1, MAX_UNIT_LENGTH);
+                      s_Data.st_unit = Encoding.Default.GetString(s_Payload_CustomRange.cAr_unit, MAX_UNIT_LENGTH);
                       // This copies the two range bounds in payload order, lower index first.
                       for (int i = 0; i < 2; i++)
                       {
@@ -1377,8 +1356,7 @@
                   Payload_OutputRange_t s_Payload_OutputRange = MesstechnikCommunication.BytesToStruct<Payload_OutputRange_t>(rawData, MesstechnikCommunication.Endianness.LittleEndian);
                   if (ui8_Device == s_Payload_OutputRange.ui8_Device)
                   {
-                      byte* data1 = s_Payload_OutputRange.cAr_unit;
-                      s_Data.st_unit = Encoding.Default.GetString(data1, MAX_UNIT_LENGTH);
+                      s_Data.st_unit = Encoding.Default.GetString(s_Payload_OutputRange.cAr_unit, MAX_UNIT_LENGTH);
                       for (int i = 0; i < 2; i++)
                       {
                           s_Data.i32Ar_Range[i] = s_Payload_OutputRange.i32Ar_Range[i];
@@ -1399,11 +1377,10 @@
               s_Payload.ui8_Device = (byte)ID;
               unsafe
               {
-                  byte* data1 = s_Payload.cAr_unit;
                   // The unit is cut to MAX_UNIT_LENGTH bytes, and a shorter one leaves zero bytes.
                   for (int i = 0; i < s_InternalData.st_unit.Length && i < MAX_UNIT_LENGTH; i++)
                   {
-                      data1[i] = (byte)s_InternalData.st_unit[i];
+                      s_Payload.cAr_unit[i] = (byte)s_InternalData.st_unit[i];
                   }
                   for (int i = 0; i < NUMBER_OF_MEASURING_RANGE; i++)
                   {
@@ -1452,10 +1429,9 @@
 
           public async Task<InternalData_DisplayColors> read_Payload_DisplayColors(string CMD, byte Device, bool echo = false)
           {
-              byte ui8_Device = Device;
               InternalData_DisplayColors s_InternalData = new();
               int sizeBuf = Marshal.SizeOf<Payload_DisplayColors_t>();
-              byte[] rawData = await getDataOfSystem(CMD, ui8_Device, sizeBuf, echo);
+              byte[] rawData = await getDataOfSystem(CMD, Device, sizeBuf, echo);
               // The device byte of the reply is not checked.
               Payload_DisplayColors_t s_Temp = MesstechnikCommunication.BytesToStruct<Payload_DisplayColors_t>(rawData, MesstechnikCommunication.Endianness.LittleEndian);
 
@@ -1511,13 +1487,12 @@
 
           public async Task<InternalData_DisplaySensorOrder> read_Payload_DisplaySensorOrder(string CMD, byte Device, bool echo = false)
           {
-              byte ui8_Device = Device;
               InternalData_DisplaySensorOrder s_InternalData = new()
               {
                   ui8_activeSensors = new byte[NUMBER_OF_SENSORS]
               };
               int sizeBuf = Marshal.SizeOf<Payload_DisplaySensorOrder_t>();
-              byte[] rawData = await getDataOfSystem(CMD, ui8_Device, sizeBuf, echo);
+              byte[] rawData = await getDataOfSystem(CMD, Device, sizeBuf, echo);
               unsafe
               {
                   // The device byte of the reply is not checked here.

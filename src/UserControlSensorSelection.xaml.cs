@@ -398,17 +398,13 @@ namespace FeelConsumerTool
                         // These flow settings, and the low-flow cutoff below, are read only when
                         // the flow sensor is fitted. Otherwise the copied FlowParameters keep
                         // whatever they held before.
-                        float k_Faktor = await AppObjects.Communication.read_Payload_FloatData("SFK", (UInt32)FlowParameters.sensorTyp, false);
-                        FlowParameters.f_kFaktor = k_Faktor;
+                        FlowParameters.f_kFaktor = await AppObjects.Communication.read_Payload_FloatData("SFK", (UInt32)FlowParameters.sensorTyp, false);
 
-                        float p_Abs = await AppObjects.Communication.read_Payload_FloatData("SFP", (UInt32)FlowParameters.sensorTyp, false);
-                        FlowParameters.f_absPressure = p_Abs;
+                        FlowParameters.f_absPressure = await AppObjects.Communication.read_Payload_FloatData("SFP", (UInt32)FlowParameters.sensorTyp, false);
 
-                        float area = await AppObjects.Communication.read_Payload_FloatData("SFA", (UInt32)FlowParameters.sensorTyp, false);
-                        FlowParameters.f_crossSectionalArea = area;
+                        FlowParameters.f_crossSectionalArea = await AppObjects.Communication.read_Payload_FloatData("SFA", (UInt32)FlowParameters.sensorTyp, false);
 
-                        float temperature = await AppObjects.Communication.read_Payload_FloatData("SFT", (UInt32)FlowParameters.sensorTyp, false);
-                        FlowParameters.f_Temperature = temperature;
+                        FlowParameters.f_Temperature = await AppObjects.Communication.read_Payload_FloatData("SFT", (UInt32)FlowParameters.sensorTyp, false);
 
                         int calculationformular = await AppObjects.Communication.read_Payload_Data("SFF", (UInt32)FlowParameters.sensorTyp, false);
                         // Only a zero reply selects the simple formula. Every other value selects

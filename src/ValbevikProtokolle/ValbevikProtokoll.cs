@@ -141,14 +141,13 @@ namespace ValbevikProtokolle
 #endif
                 while (telegramReceived == false && timedOut == false)
                 {
-                    int a = _serialPort.BytesToRead > 0 ? _serialPort.BaseStream.Read(_buffer, actualBufferPosition, 1) : 0;
-                    if (a == 0)
+                    int byteRxLen = _serialPort.BytesToRead > 0 ? _serialPort.BaseStream.Read(_buffer, actualBufferPosition, 1) : 0;
+                    if (byteRxLen == 0)
                     {
                         await Task.Delay(5);
                         continue;
                     }
 
-                    int byteRxLen = a;
                     actualBufferPosition += byteRxLen;
 #if DEBUG
                     Trace.Write($"{PrintData(new ReadOnlyMemory<byte>(_buffer, actualBufferPosition - byteRxLen, byteRxLen))}");
@@ -159,7 +158,7 @@ namespace ValbevikProtokolle
                     {
                         telegramReceived = RemoveValbevikTelegramm(_buffer, out retval, EnableCRC);
                     }
-                    catch (Exception ex) { }
+                    catch (Exception) { }
                 }
 #if DEBUG
                 Trace.Write(" :Complete");

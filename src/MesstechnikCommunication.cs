@@ -222,13 +222,13 @@
                       s_InternalData.st_unit = Encoding.Default.GetString(s_Payload_Temp.cAr_unit, MAX_UNIT_LENGTH);
                       s_InternalData.st_version = Encoding.Default.GetString(s_Payload_Temp.cAr_version, MAX_VERSION_LENGTH);
                       s_InternalData.fAr_meassuringRange = new float[NUMBER_OF_MEASURING_RANGE];
-                      for (int i = 0; i < 2; i++)
+                      for (int i = 0; i < NUMBER_OF_MEASURING_RANGE; i++)
                       {
                           s_InternalData.fAr_meassuringRange[i] = s_Payload_Temp.fAr_meassuringRange[i];
                       }
 
                       s_InternalData.LinPointAr_OffsetAndAmplitude = new LinPoint_t[NUMBER_OF_AMP_ROUTE_LINEPOINTS];
-                      for (int i = 0; i < 2; i++)
+                      for (int i = 0; i < NUMBER_OF_AMP_ROUTE_LINEPOINTS; i++)
                       {
                           s_InternalData.LinPointAr_OffsetAndAmplitude[i] = new()
                           {
@@ -848,14 +848,14 @@
               {
                   Payload1_LinePoints_t s_Payload_TempFinal = BytesToStruct<Payload1_LinePoints_t>(rawData, Endianness.LittleEndian);
                   InternalData_LinePoints_t s_InternalData = new InternalData_LinePoints_t();
-                  s_InternalData.LinPoints = new LinPoint_t[5];
+                  s_InternalData.LinPoints = new LinPoint_t[NUMBER_OF_LINPOINTS_1];
                   // A reply whose device byte is 0xFF is also accepted, just like an exact id
                   // match.
                   if ((ui8_Device == s_Payload_TempFinal.ui8_Device) || (0xFF == s_Payload_TempFinal.ui8_Device))
                   {
                       // Points are read as interleaved x,y pairs. For example, point 2 comes from
                       // ints 4 and 5.
-                      for (int i = 0; i < 5; i++)
+                      for (int i = 0; i < NUMBER_OF_LINPOINTS_1; i++)
                       {
                           s_InternalData.LinPoints[i] = new()
                           {
@@ -890,10 +890,10 @@
               {
                   Payload1_RouteParams_t s_Payload_Temp = BytesToStruct<Payload1_RouteParams_t>(rawData, Endianness.LittleEndian);
                   InternalData_RoutePoints_t s_InternalData = new InternalData_RoutePoints_t();
-                  s_InternalData.RoutePoints = new LinRoute_t[4];
+                  s_InternalData.RoutePoints = new LinRoute_t[NUMBER_OF_ROUTPOINTS_1];
                   if ((ui8_Device == s_Payload_Temp.ui8_Device) || (0xFF == s_Payload_Temp.ui8_Device))
                   {
-                      for (int i = 0; i < 4; i++)
+                      for (int i = 0; i < NUMBER_OF_ROUTPOINTS_1; i++)
                       {
                           s_InternalData.RoutePoints[i] = new()
                           {
@@ -945,12 +945,10 @@
                   Payload2_LinePoints_t s_Payload_Temp = BytesToStruct<Payload2_LinePoints_t>(rawData, Endianness.LittleEndian);
 
                   InternalData_LinePoints_t s_InternalData = new InternalData_LinePoints_t();
-                  // The loop counts are literal values that equal ANALOGOUTPUT_MAX_LIN_POINT_COUNT
-                  // and its segment count. They must change together with the struct sizes.
-                  s_InternalData.LinPoints = new LinPoint_t[10];
+                  s_InternalData.LinPoints = new LinPoint_t[ANALOGOUTPUT_MAX_LIN_POINT_COUNT];
                   if ((ui8_Device == s_Payload_Temp.ui8_Device) || (0xFF == s_Payload_Temp.ui8_Device))
                   {
-                      for (int i = 0; i < 10; i++)
+                      for (int i = 0; i < ANALOGOUTPUT_MAX_LIN_POINT_COUNT; i++)
                       {
                           s_InternalData.LinPoints[i] = new()
                           {
@@ -984,11 +982,11 @@
               {
                   Payload2_RouteParams_t s_Payload_Temp = BytesToStruct<Payload2_RouteParams_t>(rawData, Endianness.LittleEndian);
                   InternalData_RoutePoints_t s_InternalData = new InternalData_RoutePoints_t();
-                  s_InternalData.RoutePoints = new LinRoute_t[9];
+                  s_InternalData.RoutePoints = new LinRoute_t[ANALOGOUTPUT_MAX_LIN_POINT_COUNT - 1];
 
                   if ((ui8_Device == s_Payload_Temp.ui8_Device) || (0xFF == s_Payload_Temp.ui8_Device))
                   {
-                      for (int i = 0; i < 9; i++)
+                      for (int i = 0; i < ANALOGOUTPUT_MAX_LIN_POINT_COUNT - 1; i++)
                       {
                           s_InternalData.RoutePoints[i] = new()
                           {
@@ -1035,12 +1033,10 @@
               {
                   Payload3_LinePoints_t s_Payload_Temp = BytesToStruct<Payload3_LinePoints_t>(rawData, Endianness.LittleEndian);
                   InternalData_LinePoints_t s_InternalData = new InternalData_LinePoints_t();
-                  // There are 21 points here, equal to NUMBER_OF_LINPOINTS_3. The 20 route
-                  // segments below equal NUMBER_OF_ROUTPOINTS_3.
-                  s_InternalData.LinPoints = new LinPoint_t[21];
+                  s_InternalData.LinPoints = new LinPoint_t[NUMBER_OF_LINPOINTS_3];
                   if ((ui8_Device == s_Payload_Temp.ui8_Device) || (0xFF == s_Payload_Temp.ui8_Device))
                   {
-                      for (int i = 0; i < 21; i++)
+                      for (int i = 0; i < NUMBER_OF_LINPOINTS_3; i++)
                       {
                           s_InternalData.LinPoints[i] = new()
                           {
@@ -1074,10 +1070,10 @@
               {
                   Payload3_RouteParams_t s_Payload_Temp = BytesToStruct<Payload3_RouteParams_t>(rawData, Endianness.LittleEndian);
                   InternalData_RoutePoints_t s_InternalData = new InternalData_RoutePoints_t();
-                  s_InternalData.RoutePoints = new LinRoute_t[20];
+                  s_InternalData.RoutePoints = new LinRoute_t[NUMBER_OF_ROUTPOINTS_3];
                   if ((ui8_Device == s_Payload_Temp.ui8_Device) || (0xFF == s_Payload_Temp.ui8_Device))
                   {
-                      for (int i = 0; i < 20; i++)
+                      for (int i = 0; i < NUMBER_OF_ROUTPOINTS_3; i++)
                       {
                           s_InternalData.RoutePoints[i] = new()
                           {
@@ -1296,7 +1292,7 @@
           {
               InternalData_CustomRangeAndUnit s_Data = new()
               {
-                  fAr_meassuringRange = new float[2]
+                  fAr_meassuringRange = new float[NUMBER_OF_MEASURING_RANGE]
               };
               byte ui8_Device = (byte)ID;
               int sizeBuf = Marshal.SizeOf<Payload_SensorCustomRange_t>();
@@ -1308,7 +1304,7 @@
                   {
                       s_Data.st_unit = Encoding.Default.GetString(s_Payload_CustomRange.cAr_unit, MAX_UNIT_LENGTH);
                       // This copies the two range bounds in payload order, lower index first.
-                      for (int i = 0; i < 2; i++)
+                      for (int i = 0; i < NUMBER_OF_MEASURING_RANGE; i++)
                       {
                           s_Data.fAr_meassuringRange[i] = s_Payload_CustomRange.flAr_MeasuringCustomRange[i];
                       }
@@ -1346,7 +1342,7 @@
           {
               InternalData_OutputRange s_Data = new()
               {
-                  i32Ar_Range = new int[2]
+                  i32Ar_Range = new int[NUMBER_OF_MEASURING_RANGE]
               };
               byte ui8_Device = (byte)ID;
               int sizeBuf = Marshal.SizeOf<Payload_OutputRange_t>();
@@ -1357,7 +1353,7 @@
                   if (ui8_Device == s_Payload_OutputRange.ui8_Device)
                   {
                       s_Data.st_unit = Encoding.Default.GetString(s_Payload_OutputRange.cAr_unit, MAX_UNIT_LENGTH);
-                      for (int i = 0; i < 2; i++)
+                      for (int i = 0; i < NUMBER_OF_MEASURING_RANGE; i++)
                       {
                           s_Data.i32Ar_Range[i] = s_Payload_OutputRange.i32Ar_Range[i];
                       }

@@ -358,9 +358,9 @@ namespace FeelConsumerTool
 
             // The device takes exactly six slots. Unused slots are filled with
             // NotImplementedSensor.
-            Sensor_List_t[] tempSensorArray = new Sensor_List_t[6];
+            Sensor_List_t[] tempSensorArray = new Sensor_List_t[MesstechnikCommunication.NUMBER_OF_SENSORS];
 
-            selectedSensors.ui8_activeSensors = new byte[6];
+            selectedSensors.ui8_activeSensors = new byte[MesstechnikCommunication.NUMBER_OF_SENSORS];
 
             for (int i = 0; i < selectedSensors.ui8_activeSensors.Length; i++)
             {
@@ -388,17 +388,17 @@ namespace FeelConsumerTool
             {
                 try
                 {
-                    await AppObjects.Communication.Connect(AppObjects.SerialPortName, 115200);
+                    await AppObjects.Communication.Connect(AppObjects.SerialPortName, MesstechnikCommunication.BAUDRATE);
 
                     bool b_writeSuccess;
-                    // Repeats the write while the communication layer reports busy.
-                    // Thread.Sleep(5) blocks the calling thread for 5 ms between attempts.
+                    // Repeats the write while the communication layer reports busy. Thread.Sleep
+                    // blocks the calling thread for WAITTIMEWHENBUSY (5 ms) between attempts.
                     do
                     {
                         b_writeSuccess = await AppObjects.Communication.write_Payload_DisplayColors("DCC", selectedDisplayColors, 0);
                         if (MesstechnikCommunication.CommunicationWasBusy() == true)
                         {
-                            System.Threading.Thread.Sleep(5);
+                            System.Threading.Thread.Sleep(MesstechnikCommunication.WAITTIMEWHENBUSY);
                         }
                     }
                     while (MesstechnikCommunication.CommunicationWasBusy() == true);
@@ -412,7 +412,7 @@ namespace FeelConsumerTool
                             b_writeSuccess = await AppObjects.Communication.write_Payload_DisplaySensorOrder("DSO", selectedSensors, 0);
                             if (MesstechnikCommunication.CommunicationWasBusy() == true)
                             {
-                                System.Threading.Thread.Sleep(5);
+                                System.Threading.Thread.Sleep(MesstechnikCommunication.WAITTIMEWHENBUSY);
                             }
                         }
                         while (MesstechnikCommunication.CommunicationWasBusy() == true);
@@ -456,7 +456,7 @@ namespace FeelConsumerTool
             {
                 try
                 {
-                    await AppObjects.Communication.Connect(AppObjects.SerialPortName, 115200);
+                    await AppObjects.Communication.Connect(AppObjects.SerialPortName, MesstechnikCommunication.BAUDRATE);
 
                     InternalData_DisplayColors tempColors;
                     do
@@ -464,7 +464,7 @@ namespace FeelConsumerTool
                         tempColors = await AppObjects.Communication.read_Payload_DisplayColors("DCC", 0);
                         if (MesstechnikCommunication.CommunicationWasBusy() == true)
                         {
-                            System.Threading.Thread.Sleep(5);
+                            System.Threading.Thread.Sleep(MesstechnikCommunication.WAITTIMEWHENBUSY);
                         }
                     }
                     while (MesstechnikCommunication.CommunicationWasBusy() == true);
@@ -475,7 +475,7 @@ namespace FeelConsumerTool
                         tempSensorOrder = await AppObjects.Communication.read_Payload_DisplaySensorOrder("DSO", 0);
                         if (MesstechnikCommunication.CommunicationWasBusy() == true)
                         {
-                            System.Threading.Thread.Sleep(5);
+                            System.Threading.Thread.Sleep(MesstechnikCommunication.WAITTIMEWHENBUSY);
                         }
                     }
                     while (MesstechnikCommunication.CommunicationWasBusy() == true);
@@ -487,7 +487,7 @@ namespace FeelConsumerTool
 
                     // Always six slots. A reply with more than six bytes would throw inside the
                     // loop and be reported through CommunicationError.
-                    display.SensorOrder = new Sensor_List_t[6];
+                    display.SensorOrder = new Sensor_List_t[MesstechnikCommunication.NUMBER_OF_SENSORS];
 
                     for (int i = 0; i < tempSensorOrder.ui8_activeSensors.Length; i++)
                     {

@@ -36,7 +36,7 @@ namespace FeelConsumerTool
             // afterwards so freshly loaded data does not look unsent.
             btSend.Visibility = Visibility.Collapsed;
             // MaxLength only limits typing. A longer value loaded above stays as it is.
-            tbCustomerSerialNummber.MaxLength = 20;
+            tbCustomerSerialNummber.MaxLength = MesstechnikCommunication.MAX_SN_LENGTH;
         }
 
         public async Task readHomeData()
@@ -51,7 +51,7 @@ namespace FeelConsumerTool
                     // filled in, later calls reuse the stored data.
                     if (temp.st_softwareVersion == "" || temp.st_softwareVersion == null)
                     {
-                        await AppObjects.Communication.Connect(AppObjects.SerialPortName, 115200);
+                        await AppObjects.Communication.Connect(AppObjects.SerialPortName, MesstechnikCommunication.BAUDRATE);
 
                         InternalData_Components_StandartData_t tempStandartData = await AppObjects.Communication.read_Payload_Components_StandartData("ASD");
                         InternalData_Valve_Component_t tempValveData = await AppObjects.Communication.read_Payload_Valve_Component("AVD");
@@ -98,7 +98,7 @@ namespace FeelConsumerTool
             {
                 try
                 {
-                    await AppObjects.Communication.Connect(AppObjects.SerialPortName, 115200);
+                    await AppObjects.Communication.Connect(AppObjects.SerialPortName, MesstechnikCommunication.BAUDRATE);
 
                     bool b_writeSuccess;
                     do
@@ -108,7 +108,7 @@ namespace FeelConsumerTool
                         b_writeSuccess = await AppObjects.Communication.write_Payload3_DataString("ACS", Sensor_List_t.VOCSensor, tbCustomerSerialNummber.Text);
                         if (MesstechnikCommunication.CommunicationWasBusy() == true)
                         {
-                            System.Threading.Thread.Sleep(5);
+                            System.Threading.Thread.Sleep(MesstechnikCommunication.WAITTIMEWHENBUSY);
                         }
                     }
                     while (MesstechnikCommunication.CommunicationWasBusy() == true);

@@ -184,7 +184,7 @@ namespace FeelConsumerTool
                     // The link is opened for this send only and closed again at the end of the try
                     // block. If an exception is thrown, the catch is reached before Disconnect
                     // runs.
-                    await AppObjects.Communication.Connect(AppObjects.SerialPortName, 115200);
+                    await AppObjects.Communication.Connect(AppObjects.SerialPortName, MesstechnikCommunication.BAUDRATE);
 
                     bool write_success = false;
 
@@ -198,7 +198,7 @@ namespace FeelConsumerTool
                         // index and the order used in updateData: 0 VOC, 1 temperature, 2
                         // humidity, 3 pressure, 4 CO2, 5 flow.
                         write_success = await AppObjects.Communication.write_Payload_Data2("LCS", limitChannel, 0, VocConfig.b_Sensor_isActive, false);
-                        if (MesstechnikCommunication.CommunicationWasBusy()) Thread.Sleep(5);
+                        if (MesstechnikCommunication.CommunicationWasBusy()) Thread.Sleep(MesstechnikCommunication.WAITTIMEWHENBUSY);
                     } while (MesstechnikCommunication.CommunicationWasBusy());
 
                     // The local copy only takes the new activation flag once the device has
@@ -208,7 +208,7 @@ namespace FeelConsumerTool
                     do
                     {
                         write_success = await AppObjects.Communication.write_Payload_Data2("LCS", limitChannel, 1, TemperaturConfig.b_Sensor_isActive, false);
-                        if (MesstechnikCommunication.CommunicationWasBusy()) Thread.Sleep(5);
+                        if (MesstechnikCommunication.CommunicationWasBusy()) Thread.Sleep(MesstechnikCommunication.WAITTIMEWHENBUSY);
                     } while (MesstechnikCommunication.CommunicationWasBusy());
 
                     if (write_success) newLimit.Sensors[1].b_Sensor_isActive = TemperaturConfig.b_Sensor_isActive;
@@ -216,7 +216,7 @@ namespace FeelConsumerTool
                     do
                     {
                         write_success = await AppObjects.Communication.write_Payload_Data2("LCS", limitChannel, 2, HumidityConfig.b_Sensor_isActive, false);
-                        if (MesstechnikCommunication.CommunicationWasBusy()) Thread.Sleep(5);
+                        if (MesstechnikCommunication.CommunicationWasBusy()) Thread.Sleep(MesstechnikCommunication.WAITTIMEWHENBUSY);
                     } while (MesstechnikCommunication.CommunicationWasBusy());
 
                     if (write_success) newLimit.Sensors[2].b_Sensor_isActive = HumidityConfig.b_Sensor_isActive;
@@ -224,7 +224,7 @@ namespace FeelConsumerTool
                     do
                     {
                         write_success = await AppObjects.Communication.write_Payload_Data2("LCS", limitChannel, 3, PressureConfig.b_Sensor_isActive, false);
-                        if (MesstechnikCommunication.CommunicationWasBusy()) Thread.Sleep(5);
+                        if (MesstechnikCommunication.CommunicationWasBusy()) Thread.Sleep(MesstechnikCommunication.WAITTIMEWHENBUSY);
                     } while (MesstechnikCommunication.CommunicationWasBusy());
 
                     if (write_success) newLimit.Sensors[3].b_Sensor_isActive = PressureConfig.b_Sensor_isActive;
@@ -232,7 +232,7 @@ namespace FeelConsumerTool
                     do
                     {
                         write_success = await AppObjects.Communication.write_Payload_Data2("LCS", limitChannel, 4, CO2Config.b_Sensor_isActive, false);
-                        if (MesstechnikCommunication.CommunicationWasBusy()) Thread.Sleep(5);
+                        if (MesstechnikCommunication.CommunicationWasBusy()) Thread.Sleep(MesstechnikCommunication.WAITTIMEWHENBUSY);
                     } while (MesstechnikCommunication.CommunicationWasBusy());
 
                     if (write_success) newLimit.Sensors[4].b_Sensor_isActive = CO2Config.b_Sensor_isActive;
@@ -240,7 +240,7 @@ namespace FeelConsumerTool
                     do
                     {
                         write_success = await AppObjects.Communication.write_Payload_Data2("LCS", limitChannel, 5, FlowConfig.b_Sensor_isActive, false);
-                        if (MesstechnikCommunication.CommunicationWasBusy()) Thread.Sleep(5);
+                        if (MesstechnikCommunication.CommunicationWasBusy()) Thread.Sleep(MesstechnikCommunication.WAITTIMEWHENBUSY);
                     } while (MesstechnikCommunication.CommunicationWasBusy());
 
                     if (write_success) newLimit.Sensors[5].b_Sensor_isActive = FlowConfig.b_Sensor_isActive;
@@ -277,7 +277,7 @@ namespace FeelConsumerTool
                         do
                         {
                             write_success = await AppObjects.Communication.write_Payload_LimitParameters("LCV", InternalData, false);
-                            if (MesstechnikCommunication.CommunicationWasBusy()) Thread.Sleep(5);
+                            if (MesstechnikCommunication.CommunicationWasBusy()) Thread.Sleep(MesstechnikCommunication.WAITTIMEWHENBUSY);
                         } while (MesstechnikCommunication.CommunicationWasBusy());
 
                         if (write_success)
@@ -314,7 +314,7 @@ namespace FeelConsumerTool
                         do
                         {
                             write_success = await AppObjects.Communication.write_Payload_LimitParameters("LCV", InternalData, false);
-                            if (MesstechnikCommunication.CommunicationWasBusy()) Thread.Sleep(5);
+                            if (MesstechnikCommunication.CommunicationWasBusy()) Thread.Sleep(MesstechnikCommunication.WAITTIMEWHENBUSY);
                         } while (MesstechnikCommunication.CommunicationWasBusy());
 
                         if (write_success)
@@ -348,7 +348,7 @@ namespace FeelConsumerTool
                         do
                         {
                             write_success = await AppObjects.Communication.write_Payload_LimitParameters("LCV", InternalData, false);
-                            if (MesstechnikCommunication.CommunicationWasBusy()) Thread.Sleep(5);
+                            if (MesstechnikCommunication.CommunicationWasBusy()) Thread.Sleep(MesstechnikCommunication.WAITTIMEWHENBUSY);
                         } while (MesstechnikCommunication.CommunicationWasBusy());
 
                         if (write_success)
@@ -382,7 +382,7 @@ namespace FeelConsumerTool
                         do
                         {
                             write_success = await AppObjects.Communication.write_Payload_LimitParameters("LCV", InternalData, false);
-                            if (MesstechnikCommunication.CommunicationWasBusy()) Thread.Sleep(5);
+                            if (MesstechnikCommunication.CommunicationWasBusy()) Thread.Sleep(MesstechnikCommunication.WAITTIMEWHENBUSY);
                         } while (MesstechnikCommunication.CommunicationWasBusy());
 
 
@@ -417,7 +417,7 @@ namespace FeelConsumerTool
                         do
                         {
                             write_success = await AppObjects.Communication.write_Payload_LimitParameters("LCV", InternalData, false);
-                            if (MesstechnikCommunication.CommunicationWasBusy()) Thread.Sleep(5);
+                            if (MesstechnikCommunication.CommunicationWasBusy()) Thread.Sleep(MesstechnikCommunication.WAITTIMEWHENBUSY);
                         } while (MesstechnikCommunication.CommunicationWasBusy());
 
                         if (write_success)
@@ -451,7 +451,7 @@ namespace FeelConsumerTool
                         do
                         {
                             write_success = await AppObjects.Communication.write_Payload_LimitParameters("LCV", InternalData, false);
-                            if (MesstechnikCommunication.CommunicationWasBusy()) Thread.Sleep(5);
+                            if (MesstechnikCommunication.CommunicationWasBusy()) Thread.Sleep(MesstechnikCommunication.WAITTIMEWHENBUSY);
                         } while (MesstechnikCommunication.CommunicationWasBusy());
 
                         if (write_success)

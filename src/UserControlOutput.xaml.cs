@@ -211,9 +211,9 @@ namespace FeelConsumerTool
             {
                 try
                 {
-                    await AppObjects.Communication.Connect(AppObjects.SerialPortName, 115200);
+                    await AppObjects.Communication.Connect(AppObjects.SerialPortName, MesstechnikCommunication.BAUDRATE);
                     InternalData_OutputRange s_RangeUnit = new InternalData_OutputRange();
-                    s_RangeUnit.i32Ar_Range = new int[2];
+                    s_RangeUnit.i32Ar_Range = new int[MesstechnikCommunication.NUMBER_OF_MEASURING_RANGE];
                     s_RangeUnit.i32Ar_Range[0] = (int)(sliderRange.lowerSlider.Value);
                     s_RangeUnit.i32Ar_Range[1] = (int)(sliderRange.upperSlider.Value);
                     // The range goes out in the slider's own unit, whole millivolts, with
@@ -228,7 +228,7 @@ namespace FeelConsumerTool
                         b_retVal = await AppObjects.Communication.write_Payload_OutputRange("OCr", Output.Output, s_RangeUnit, false);
                         if (MesstechnikCommunication.CommunicationWasBusy())
                         {
-                            Thread.Sleep(5);
+                            Thread.Sleep(MesstechnikCommunication.WAITTIMEWHENBUSY);
                         }
                     } while (MesstechnikCommunication.CommunicationWasBusy());
 

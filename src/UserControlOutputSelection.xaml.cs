@@ -214,7 +214,7 @@ namespace FeelConsumerTool {
                         outputs[i].Output = channels[i];
                     }
 
-                    await AppObjects.Communication.Connect(AppObjects.SerialPortName, 115200);
+                    await AppObjects.Communication.Connect(AppObjects.SerialPortName, MesstechnikCommunication.BAUDRATE);
 
                     // A single "OCS" read returns the sources of all five outputs. Entries 0 to 4
                     // go to Output1 to Output5.
@@ -279,10 +279,10 @@ namespace FeelConsumerTool {
         private async Task<MesstechnikCommunication.Internal_LimitElement_t> readLimitContact(uint limitChannel) {
             MesstechnikCommunication.Internal_LimitElement_t limit = default(MesstechnikCommunication.Internal_LimitElement_t);
             // Six slots, matching the sensor loop below.
-            limit.Sensors = new MesstechnikCommunication.LimitContact_SensorConfig[6];
+            limit.Sensors = new MesstechnikCommunication.LimitContact_SensorConfig[MesstechnikCommunication.NUMBER_OF_SENSORS];
             limit.b_LimitisActive = await AppObjects.Communication.read_Payload_Data("LCL", limitChannel, false) != 0;
             if (limit.b_LimitisActive) {
-                for (uint sensor = 0u; sensor < 6u; sensor++) {
+                for (uint sensor = 0u; sensor < MesstechnikCommunication.NUMBER_OF_SENSORS; sensor++) {
                     // "LCS" only reports whether the slot is used. Its parameters are read only
                     // for slots that report true.
                     limit.Sensors[sensor].b_Sensor_isActive = await AppObjects.Communication.read_Payload_Data2("LCS", limitChannel, sensor, false);
@@ -367,7 +367,7 @@ namespace FeelConsumerTool {
                     // "OCS" always carries all five sources at once. That is why callers send the
                     // complete array and not just the changed entry.
                     data.i32Ar_Data = sources;
-                    await AppObjects.Communication.Connect(AppObjects.SerialPortName, 115200);
+                    await AppObjects.Communication.Connect(AppObjects.SerialPortName, MesstechnikCommunication.BAUDRATE);
                     if (await AppObjects.Communication.write_Payload_DataOutput("OCS", 0, data, false)) {
                         button.setImage(getSensorImage(sensor));
                         written = true;

@@ -92,7 +92,7 @@ namespace FeelConsumerTool
             {
                 try
                 {
-                    await AppObjects.Communication.Connect(AppObjects.SerialPortName, 115200);
+                    await AppObjects.Communication.Connect(AppObjects.SerialPortName, MesstechnikCommunication.BAUDRATE);
                     InternalSensorProcessDataFloat_t s_MeasuredData = await AppObjects.Communication.read_Payload_SensorProcessDataFloat("SMR", Sensor.sensorTyp, false);
                     await AppObjects.Communication.Disconnect();
                     AppObjects.CommunicationErrorCount = 0;

@@ -252,7 +252,7 @@ namespace FeelConsumerTool
                     FlowParameters.sensorTyp = Sensor_List_t.flowSensor;
 
                     // The baud rate is fixed here and has to match the device.
-                    await AppObjects.Communication.Connect(AppObjects.SerialPortName, 115200);
+                    await AppObjects.Communication.Connect(AppObjects.SerialPortName, MesstechnikCommunication.BAUDRATE);
 
                     // A zero reply to SCs means the sensor is absent. Any other value, including a
                     // negative one, counts as fitted and leads to the full set of reads. The same

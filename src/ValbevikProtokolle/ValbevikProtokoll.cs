@@ -251,7 +251,7 @@ namespace ValbevikProtokolle
             retval[0] = TelegramStartByte;
             retval[1] = SlaveAddress;
             retval[2] = MasterAddress;
-            retval[3] = retval.Length == 266 ? (byte)0x8a : Convert.ToByte(retval.Length <= 255 ? retval.Length : throw new Exception("Unzulässige Daetnlänge nicht <256 oder 266"));
+            retval[3] = retval.Length == 266 ? (byte)0x8a : Convert.ToByte(retval.Length <= MaxTelegramLength ? retval.Length : throw new Exception("Unzulässige Daetnlänge nicht <256 oder 266"));
             int crc = 0;
             for (int i = 0; i < rawData.Length; i++)
             {

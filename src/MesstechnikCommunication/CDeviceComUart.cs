@@ -21,7 +21,7 @@ namespace MesstechnikCommunication
         public ref string rst_RecievedString { get => ref st_RecievedString; }
 
 
-        public static Queue<string> queue_RececivedPackages = new Queue<string>();
+        public static Queue<string> queue_RecievedPackages = new Queue<string>();
 
         public CDeviceComUart()
         {
@@ -51,12 +51,12 @@ namespace MesstechnikCommunication
 
             while (stop)
             {
-                if (queue_RececivedPackages.Count > 0)
+                if (queue_RecievedPackages.Count > 0)
                 {
                     // Drops stale packages so the answer read below belongs to this request.
                     lock (o_ReceiveLock)
                     {
-                        queue_RececivedPackages.Clear();
+                        queue_RecievedPackages.Clear();
                     }
                 }
                 // WriteLine appends the port's NewLine after the carriage return.
@@ -80,11 +80,11 @@ namespace MesstechnikCommunication
                 }
                 // Only the oldest package is taken; later ones stay until the next request clears
                 // them.
-                if (queue_RececivedPackages.Count > 0)
+                if (queue_RecievedPackages.Count > 0)
                 {
                     lock (o_ReceiveLock)
                     {
-                        answer = queue_RececivedPackages.Dequeue();
+                        answer = queue_RecievedPackages.Dequeue();
                     }
                     stop = false;
                 }
@@ -138,7 +138,7 @@ namespace MesstechnikCommunication
                             // The last split element is the text after the final separator and is
                             // not enqueued yet.
                             if (splits.Count > 1)
-                                queue_RececivedPackages.Enqueue(splits[0]);
+                                queue_RecievedPackages.Enqueue(splits[0]);
                             splits.RemoveAt(0);
                         }
                         // Only the incomplete trailing package stays in the buffer.

@@ -14,9 +14,9 @@ namespace ValbevikProtokolle
         protected const int MaxTelegramLength = 255;
 
         protected const byte DefaultMasterAdress = 0x7F;
-        protected const byte DefaultSlaveAdresss = 0xFA;
+        protected const byte DefaultSlaveAdress = 0xFA;
         protected const string DefaultPortName = "";
-        protected const int DefaultBautrate = 115200;
+        protected const int DefaultBaudrate = 115200;
 
         protected const byte DefaultTelegramStartByte = 0xFE;
         protected const byte DefaultTelegramEndByte = 0xFD;
@@ -26,22 +26,22 @@ namespace ValbevikProtokolle
         public byte TelegramStartByte { get; set; } = DefaultTelegramStartByte;
         public byte TelegramEndByte { get; set; } = DefaultTelegramEndByte;
         public byte MasterAddress { get; set; } = DefaultMasterAdress;
-        public byte SlaveAddress { get; set; } = DefaultSlaveAdresss;
+        public byte SlaveAddress { get; set; } = DefaultSlaveAdress;
         public int RetryDelay { get; set; } = 10;
 
         public bool EnableCRC { get; set; }
         public int Retrys { get; set; } = 0;
 
-        public ValbevikProtokoll() : this(DefaultPortName, DefaultBautrate, DefaultSlaveAdresss, DefaultMasterAdress)
+        public ValbevikProtokoll() : this(DefaultPortName, DefaultBaudrate, DefaultSlaveAdress, DefaultMasterAdress)
         {
 
         }
-        public ValbevikProtokoll(string comPort, int baudrate) : this(comPort, baudrate, DefaultSlaveAdresss, DefaultMasterAdress)
+        public ValbevikProtokoll(string comPort, int baudrate) : this(comPort, baudrate, DefaultSlaveAdress, DefaultMasterAdress)
         {
 
         }
 
-        public ValbevikProtokoll(byte slaveAddress, byte masterAddress) : this(DefaultPortName, DefaultBautrate, slaveAddress, masterAddress)
+        public ValbevikProtokoll(byte slaveAddress, byte masterAddress) : this(DefaultPortName, DefaultBaudrate, slaveAddress, masterAddress)
         {
 
         }
@@ -57,7 +57,7 @@ namespace ValbevikProtokolle
             MasterAddress = masterAddress;
         }
 
-        public ValbevikProtokoll(SerialPort sp) : this(sp, DefaultSlaveAdresss, DefaultMasterAdress)
+        public ValbevikProtokoll(SerialPort sp) : this(sp, DefaultSlaveAdress, DefaultMasterAdress)
         {
 
         }
